@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+
+namespace FenmeVio.UltraGameSystem.Inventory
+{
+    /// <summary>
+    /// Represents the unit type.
+    /// </summary>
+    [Serializable]
+    public class UnitType : ItemType
+    {
+    }
+}

@@ -49,6 +49,7 @@ public class WeaponManager : MonoBehaviour
     /// All three actions POST to this single endpoint and are distinguished by the action form
     /// field.
     /// </summary>
+    [SerializeField]
     private string apiUrl = "https://games.example/crime-city/php/weapons.php";
 
     [SerializeField]

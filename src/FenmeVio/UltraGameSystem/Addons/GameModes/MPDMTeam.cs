@@ -1,8 +1,5 @@
 using UnityEngine;
 
-using FenmeVio.UltraGameSystem.Managers;
-using FenmeVio.UltraGameSystem.Game;
-
 using Color = UnityEngine.Color;
 
 namespace FenmeVio.UltraGameSystem.Addons.GameModes

@@ -760,7 +760,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
             if (!assigned)
             {
                 for (int i = 0; i < seat.ControllableVehicleWeapons.Count; i++)
-                    seat.ControllableVehicleWeapons[i].Unregister();
+                    seat.ControllableVehicleWeapons[i].Register(null, null);
             }
 
             board.SetupIK(assigned, seat);

@@ -38,7 +38,7 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
             m_Inventory = GetComponent<CharacterInventory>();
         }
 
-        private void OnSetSeat(UltraSeatingController.SeatChangeData data)
+        private void OnSetSeat(Addons.UltraSeatingController.SeatChangeData data)
         {
         }
 

@@ -5,7 +5,6 @@ using FenmeVio.UltraGameSystem.Addons.UltraSeatingController;
 using FenmeVio.UltraGameSystem.CharacterController.Camera;
 using FenmeVio.UltraGameSystem.Character;
 using FenmeVio.UltraGameSystem.Objects;
-using FenmeVio.UltraGameSystem.Utility;
 using FenmeVio.Shared.Debugging;
 using Unity.Netcode;
 

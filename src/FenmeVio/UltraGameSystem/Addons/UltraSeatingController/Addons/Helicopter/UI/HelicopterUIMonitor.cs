@@ -6,9 +6,7 @@ using UnityEngine.Events;
 
 using FenmeVio.Shared.Signalling;
 
-using FenmeVio.UltraGameSystem.Managers;
 using FenmeVio.UltraGameSystem.Controllers;
-using FenmeVio.UltraGameSystem.Interactables;
 
 using Color = UnityEngine.Color;
 using Image = UnityEngine.UI.Image;

@@ -1,0 +1,113 @@
+// Stand-in for Unity Netcode for GameObjects' NetworkBehaviour, NetworkVariable<T> and the RPC
+// attributes. One process: the network state is read from the NetworkManager and the nearest
+// NetworkObject; an RPC method call simply runs its body here; a NetworkVariable raises
+// OnValueChanged when its value changes.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Unity.Netcode
+{
+    public abstract class NetworkBehaviour : MonoBehaviour
+    {
+        private NetworkObject m_NetworkObject;
+
+        public NetworkObject NetworkObject
+        {
+            get
+            {
+                if (m_NetworkObject == null)
+                {
+                    m_NetworkObject = GetComponentInParent<NetworkObject>(true);
+                }
+                return m_NetworkObject;
+            }
+        }
+
+        public NetworkManager NetworkManager => NetworkManager.Singleton;
+        public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
+        public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
+        public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
+        public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
+        public bool IsLocalPlayer => NetworkObject != null && NetworkObject.IsLocalPlayer;
+        public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
+        public ulong NetworkObjectId => NetworkObject != null ? NetworkObject.NetworkObjectId : 0;
+        public ulong OwnerClientId => NetworkObject != null ? NetworkObject.OwnerClientId : 0;
+
+        public virtual void OnNetworkSpawn()
+        {
+        }
+
+        public virtual void OnNetworkDespawn()
+        {
+        }
+
+        public virtual void OnDestroy()
+        {
+        }
+
+        /// <summary>The spawned object with that id, or null.</summary>
+        protected NetworkObject GetNetworkObject(ulong networkId)
+        {
+            return NetworkObject.Spawned.TryGetValue(networkId, out var networkObject) ? networkObject : null;
+        }
+    }
+
+    [Serializable]
+    public class NetworkVariable<T>
+    {
+        public delegate void OnValueChangedDelegate(T previousValue, T newValue);
+
+        public OnValueChangedDelegate OnValueChanged;
+
+        private T m_Value;
+
+        public NetworkVariable(T value = default)
+        {
+            m_Value = value;
+        }
+
+        public T Value
+        {
+            get => m_Value;
+            set
+            {
+                if (EqualityComparer<T>.Default.Equals(m_Value, value))
+                {
+                    return;
+                }
+                T previous = m_Value;
+                m_Value = value;
+                OnValueChanged?.Invoke(previous, value);
+            }
+        }
+    }
+
+    public enum SendTo
+    {
+        Server,
+        NotServer,
+        Everyone
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class RpcAttribute : Attribute
+    {
+        public RpcAttribute(SendTo target)
+        {
+        }
+
+        public bool RequireOwnership { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ServerRpcAttribute : Attribute
+    {
+        public bool RequireOwnership { get; set; } = true;
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ClientRpcAttribute : Attribute
+    {
+    }
+}

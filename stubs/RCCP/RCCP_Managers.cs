@@ -1,0 +1,71 @@
+// Stand-in for the car-physics asset's scene-wide singletons: RCCP_Singleton<T> (the scene's
+// instance, created when there is none), RCCP_SceneManager (the player's active vehicle),
+// RCCP_InputManager (the device: the host sets `inputs`), RCCP_Inputs, and the marker components
+// RCCP_Input and RCCP_AI that the game only looks for.
+using UnityEngine;
+
+public class RCCP_Singleton<T> : MonoBehaviour where T : MonoBehaviour
+{
+    private static T s_Instance;
+
+    public static T Instance
+    {
+        get
+        {
+            if (s_Instance == null)
+            {
+                s_Instance = FindFirstObjectByType<T>();
+            }
+            if (s_Instance == null)
+            {
+                s_Instance = new GameObject(typeof(T).Name).AddComponent<T>();
+            }
+            return s_Instance;
+        }
+    }
+}
+
+public class RCCP_SceneManager : RCCP_Singleton<RCCP_SceneManager>
+{
+    public RCCP_CarController activePlayerVehicle;
+
+    public void RegisterPlayer(RCCP_CarController playerVehicle)
+    {
+        activePlayerVehicle = playerVehicle;
+    }
+
+    public void DeRegisterPlayer()
+    {
+        activePlayerVehicle = null;
+    }
+}
+
+public class RCCP_InputManager : RCCP_Singleton<RCCP_InputManager>
+{
+    /// <summary>The device's current inputs; the host sets them.</summary>
+    public RCCP_Inputs inputs = new RCCP_Inputs();
+
+    public RCCP_Inputs GetInputs()
+    {
+        return inputs;
+    }
+}
+
+[System.Serializable]
+public class RCCP_Inputs
+{
+    public float throttleInput;
+    public float brakeInput;
+    public float steerInput;
+    public float handbrakeInput;
+    public float clutchInput;
+    public float nosInput;
+}
+
+public class RCCP_Input : MonoBehaviour
+{
+}
+
+public class RCCP_AI : MonoBehaviour
+{
+}

@@ -765,7 +765,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
 
             board.SetupIK(assigned, seat);
 
-            EnableDisableIKInternal(clientID, assigned);
+            EnableDisableIKInternal(clientNetworkObjectID, assigned);
         }
 
         public void TransmitTeamOwner(int teamNumber)

@@ -73,6 +73,7 @@ namespace Tests
         public void Scoreboard_ShownAtFreezeRedrawnOnRefreshHiddenAfterPause()
         {
             Host.Reset();
+            MPScoreBoard.ShowScore = true; // as a match that ended frozen leaves it
             var dm = ModesScene.BuildDeathmatch(1f, 0.5f);
             dm.ClientPlayer.GetComponent<Health>().Damage(150f, dm.HostPlayer.gameObject);
             Assert.True(MPScoreBoard.UseScoreBoard);

@@ -29,7 +29,7 @@ namespace Tests
         [Fact]
         public void J11_InteractNearCarSeatsDriverAndInteractAgainLeaves()
         {
-            var w = Session(1);
+            var w = Session(2);
             Board p0 = VehiclesScene.Player(0);
             Seat driver = w.Car.GetSeats[0];
             var dashboard = new GameObject("Dashboard").AddComponent<AudioListener>();
@@ -63,6 +63,18 @@ namespace Tests
             Assert.True(w.Camera.gameObject.activeSelf);
             Assert.True(p0.transform.position.x < -1.5f);
             Assert.False(dashboard.enabled);
+            Assert.True(p0.GetComponent<IKController>().enabled);
+
+            // A passenger seat with its own camera switches to it, and back on leaving.
+            var seatCamera = new GameObject("SeatCamera").AddComponent<UnityEngine.Camera>();
+            Host.SetField(w.Car.GetSeats[1], "m_OverrideCamera", seatCamera);
+            VehiclesScene.Interact(VehiclesScene.Player(1));
+            VehiclesScene.Interact(p0);
+            Assert.True(seatCamera.gameObject.activeSelf);
+            Assert.False(w.Camera.gameObject.activeSelf);
+            VehiclesScene.Interact(p0);
+            Assert.False(seatCamera.gameObject.activeSelf);
+            Assert.True(w.Camera.gameObject.activeSelf);
         }
 
         [Fact]
@@ -107,6 +119,34 @@ namespace Tests
             var wreck = System.Linq.Enumerable.Single(Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None), r => r.name.StartsWith("CarWreck"));
             Assert.Equal(velocity, wreck.linearVelocity);
             Assert.False(w.Car.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void Death_OfRemoteControlledDroneEjectsOperatorAndDisablesDrone()
+        {
+            var w = Session(1);
+            Board p0 = VehiclesScene.Player(0);
+            var drone = new GameObject("Drone");
+            var droneHealth = drone.AddComponent<Health>();
+            var station = new GameObject("DroneStation");
+            station.SetActive(false);
+            station.transform.position = new Vector3(-4.5f, 1f, 0.3f);
+            var source = station.AddComponent<BoardSource>();
+            Host.SetField(source, "m_Seats", VehiclesScene.Seats(station, (Vector3.zero, true, true)));
+            Host.SetField(source, "m_DisableColliders", new GameObject[0]);
+            Host.SetField(source, "m_RemoteControlledObject", drone);
+            station.AddComponent<Unity.Netcode.NetworkObject>();
+            station.SetActive(true);
+            station.GetComponent<Unity.Netcode.NetworkObject>().Spawn();
+            VehiclesScene.Interact(p0);
+            Assert.Equal(station.transform, p0.transform.parent);
+
+            droneHealth.Damage(1000f);
+
+            Assert.Null(p0.SeatLocation);
+            Assert.Null(p0.transform.parent);
+            Assert.False(drone.activeSelf);
+            Assert.True(station.activeSelf);
         }
 
         [Fact]
@@ -200,6 +240,7 @@ namespace Tests
             Assert.Equal(2f * w.HelicopterController.Heading, Host.GetField<RectTransform>(w.Hud, "m_HeadingIndicator").anchoredPosition.x, 3);
             Assert.True(Host.GetField<RectTransform>(w.Hud, "m_VerticalVelocityIndicator").anchoredPosition.y > 0f);
             Assert.True(Host.GetField<Image>(w.Hud, "m_AltitudeBar").fillAmount > 0f);
+            Assert.True(Host.GetField<Image>(w.Hud, "m_PilotWeapon1ReadyImage").enabled);
 
             VehiclesScene.Interact(p0);
             Assert.False(w.Hud.gameObject.activeSelf);

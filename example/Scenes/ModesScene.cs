@@ -132,7 +132,6 @@ namespace Example
             Host.Reset();
             // Statics outlive Host.Reset as they outlive a scene load; a fresh game starts clean.
             MPPlayer.Players.Clear();
-            MPScoreBoard.ShowScore = false;
 
             var dm = new Deathmatch();
             var network = new GameObject("NetworkManager").AddComponent<NetworkManager>();

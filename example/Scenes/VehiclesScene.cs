@@ -4,6 +4,7 @@ using FenmeVio.UltraGameSystem.Addons.UltraSeatingController;
 using FenmeVio.UltraGameSystem.Addons.UltraSeatingController.Addons.Helicopter.UI;
 using FenmeVio.UltraGameSystem.Character;
 using FenmeVio.UltraGameSystem.CharacterController.Camera;
+using FenmeVio.UltraGameSystem.Inventory.Items.Weapons;
 using FenmeVio.UltraGameSystem.Controllers;
 using Unity.Netcode;
 using UnityEngine;
@@ -258,7 +259,11 @@ namespace Example
             heli.AddComponent<BoxCollider>().size = new Vector3(2.5f, 2f, 6f);
             w.HelicopterHealth = heli.AddComponent<Health>();
             w.Helicopter = heli.AddComponent<BoardSource>();
-            Host.SetField(w.Helicopter, "m_Seats", Seats(heli, (new Vector3(-0.5f, 0f, 1.5f), true, true), (new Vector3(0.5f, 0f, -0.5f), true, true)));
+            var seats = Seats(heli, (new Vector3(-0.5f, 0f, 1.5f), true, true), (new Vector3(0.5f, 0f, -0.5f), true, true));
+            var rockets = new GameObject("Rockets");
+            rockets.transform.SetParent(heli.transform, false);
+            seats[0].ControllableVehicleWeapons.Add(rockets.AddComponent<ShooterBase>());
+            Host.SetField(w.Helicopter, "m_Seats", seats);
             Host.SetField(w.Helicopter, "m_DisableColliders", new GameObject[0]);
             Host.SetField(w.Helicopter, "m_ClosestSeatEntry", true);
             Host.SetField(w.Helicopter, "m_SeatMonitorUIID", 1);
@@ -312,7 +317,7 @@ namespace Example
         }
 
         /// <summary>The vehicle's seats: (local position, player shown, teleported onto it) each.</summary>
-        private static System.Collections.Generic.List<Seat> Seats(GameObject vehicle, params (Vector3 at, bool visible, bool teleport)[] seats)
+        public static System.Collections.Generic.List<Seat> Seats(GameObject vehicle, params (Vector3 at, bool visible, bool teleport)[] seats)
         {
             return seats.Select((s, i) =>
             {
@@ -421,7 +426,7 @@ namespace Example
             Say($"t={Time.time:F2} {what}: HUD {w.Hud.gameObject.activeSelf}, helicopter at {w.Helicopter.transform.position}");
             Say($"  throttle {Label("m_ThrottleText")}, altitude {Label("m_SeaLevelAltitudeText")}, radar {Label("m_RadarAltitudeText")}, airspeed {Label("m_AirspeedText")}, health {Label("m_HealthText")}, altitude bar {Host.GetField<Image>(w.Hud, "m_AltitudeBar").fillAmount:F3}");
             Say($"  ladder {Pos("m_PitchLadder")}, roll {(roll > 180f ? roll - 360f : roll):F1}, heading {Pos("m_HeadingIndicator")}, vertical speed {Pos("m_VerticalVelocityIndicator")}, side slip {Pos("m_SideSlipIndicator")}, I-beam {Pos("m_IBeam")}");
-            Say($"  warning shown {warning.gameObject.activeSelf}, alpha {warning.color.a:F2}");
+            Say($"  warning shown {warning.gameObject.activeSelf}, alpha {warning.color.a:F2}, pilot weapon ready {Host.GetField<Image>(w.Hud, "m_PilotWeapon1ReadyImage").enabled}");
         }
 
         private static void Prediction(World w, int steps, int framesPerStep, string what)

@@ -76,11 +76,19 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
         }
 
         /// <summary>
-        /// Sets the character up for the seat it takes or leaves: the seat's own components are on only while it sits there.
+        /// Sets the character up for the seat it takes or leaves: the seat's own components are on only while it sits there,
+        /// and taking it gives the character the seat's weapons.
         /// </summary>
         public void SetupIK(bool assigned, Seat seat)
         {
             seat.HandleComponents(assigned);
+            if (assigned)
+            {
+                foreach (var weapon in seat.ControllableVehicleWeapons)
+                {
+                    weapon.Register(gameObject, m_Locomotion.CameraController);
+                }
+            }
         }
 
         /// <summary>
@@ -128,8 +136,8 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
             if (driver)
             {
                 nearest.EnableDisableVehicle(true);
-                nearest.EnableDisableVehicleCam(seatIndex, true, nearest.GameObject.GetComponent<RCCP_CarController>() != null, true, false, m_Locomotion.CameraController);
             }
+            nearest.EnableDisableVehicleCam(seatIndex, true, driver && nearest.GameObject.GetComponent<RCCP_CarController>() != null, true, false, m_Locomotion.CameraController);
             nearest.OpenCloseDoor(this, seatIndex);
         }
 
@@ -145,9 +153,9 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
             Vector3 exit = seat.position + seat.right * (m_IsOnLeft ? -m_ExitDistance : m_ExitDistance);
 
             source.OpenCloseDoor(this, seatIndex);
+            source.EnableDisableVehicleCam(seatIndex, false, false, false, true, m_Locomotion.CameraController);
             if (driver)
             {
-                source.EnableDisableVehicleCam(seatIndex, false, false, false, true, m_Locomotion.CameraController);
                 source.EnableDisableVehicle(false);
             }
             source.EnablePlayerCollision(gameObject, true, true);

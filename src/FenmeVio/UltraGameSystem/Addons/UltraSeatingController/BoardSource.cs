@@ -306,7 +306,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
         private void OnEnable()
         {
             if (m_Health != null)
-                SignalDispatcher.RegisterSignal<GameObject>(m_GameObject, "Die", EjectPlayers);
+                SignalDispatcher.RegisterSignal<GameObject>(m_RemoteControlledObject != null ? m_RemoteControlledObject : m_GameObject, "Die", EjectPlayers);
 
             m_FrontAttackColsAreEnabled = m_RearAttackColsAreEnabled = m_LeftSideAttackColsAreEnabled = m_RightSideAttackColsAreEnabled = true;
         }
@@ -765,7 +765,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
 
             board.SetupIK(assigned, seat);
 
-            EnableDisableIKInternal(clientNetworkObjectID, assigned);
+            EnableDisableIKInternal(clientNetworkObjectID, !assigned);
         }
 
         public void TransmitTeamOwner(int teamNumber)

@@ -31,6 +31,8 @@ namespace FenmeVio.UltraGameSystem.Addons.GameModes.UI
         private void Awake()
         {
             s_Instance = this;
+            // A new scene's board starts hidden, whatever the last match left.
+            ShowScore = false;
         }
 
         private void Update()

@@ -14,17 +14,23 @@ namespace FenmeVio.UltraGameSystem.Character
     [RequireComponent(typeof(UnityEngine.CharacterController))]
     public class CharacterLocomotion : NetworkBehaviour, ICharacterLocomotion
     {
+        [Tooltip("How input moves and turns the character: adventure, combat or tank control.")]
         [SerializeField] protected ICharacterLocomotion.MovementSyle m_MovementStyle = ICharacterLocomotion.MovementSyle.ThirdPersonAdventure;
         [Tooltip("Turn to the camera's heading while aiming?")]
         [SerializeField] protected bool m_FaceAimDirection = true;
+        [Tooltip("Walking speed in metres per second.")]
         [SerializeField] protected float m_WalkSpeed = 3f;
+        [Tooltip("The speed multiplier while sprinting.")]
         [SerializeField] protected float m_SprintMultiplier = 2f;
+        [Tooltip("The speed multiplier while crouching.")]
         [SerializeField] protected float m_CrouchMultiplier = 0.5f;
         [Tooltip("Degrees per second.")]
         [SerializeField] protected float m_TurnSpeed = 540f;
+        [Tooltip("Downward acceleration from gravity (m/s²).")]
         [SerializeField] protected float m_Gravity = 9.81f;
         [Tooltip("How far ahead of the camera the look position lies.")]
         [SerializeField] protected float m_LookDistance = 50f;
+        [Tooltip("How fast the smoothed look position follows the look position, per second.")]
         [SerializeField] protected float m_LookSmoothing = 10f;
 
         private GameObject m_GameObject;

@@ -9,8 +9,11 @@ namespace FenmeVio.UltraGameSystem.Character
     /// </summary>
     public class Health : MonoBehaviour, IDamageableObject
     {
+        [Tooltip("The maximum health; healing stops here.")]
         [SerializeField] protected float m_MaxValue = 100f;
+        [Tooltip("The current health; at zero the object dies.")]
         [SerializeField] protected float m_Value = 100f;
+        [Tooltip("Does the object ignore all damage?")]
         [SerializeField] protected bool m_Invincible;
 
         private bool m_Dead;

@@ -21,14 +21,19 @@ namespace FenmeVio.UltraGameSystem.Controllers
         [SerializeField] protected float m_MaxLift = 15f;
         [Tooltip("Air drag: acceleration against the velocity, per m/s.")]
         [SerializeField] protected float m_Drag = 0.5f;
+        [Tooltip("The largest pitch in degrees, reached at full forward or back input.")]
         [SerializeField] protected float m_MaxPitch = 20f;
+        [Tooltip("The largest bank in degrees, reached at full turn input.")]
         [SerializeField] protected float m_MaxRoll = 20f;
         [Tooltip("Degrees per second the attitude turns toward the pilot's input.")]
         [SerializeField] protected float m_AttitudeSpeed = 40f;
         [Tooltip("Degrees per second turned at full turn input.")]
         [SerializeField] protected float m_YawSpeed = 45f;
+        [Tooltip("The engine velocity at full throttle, as shown on the HUD.")]
         [SerializeField] protected float m_MaxEngineVelocity = 10f;
+        [Tooltip("The climb rate (m/s) at the top of the HUD's vertical speed indicator.")]
         [SerializeField] protected float m_MaxRateOfClimb = 10f;
+        [Tooltip("The descent rate (m/s) at the bottom of the HUD's vertical speed indicator.")]
         [SerializeField] protected float m_MaxRateOfDescent = 10f;
         [Tooltip("The world height of sea level.")]
         [SerializeField] protected float m_SeaLevel = 0f;
@@ -44,8 +49,11 @@ namespace FenmeVio.UltraGameSystem.Controllers
         [SerializeField] protected float m_ImmobilizedHealth = 25f;
         [Tooltip("The copilot's gun mount, turned by the copilot's look input.")]
         [SerializeField] protected Transform m_CoPilotWeapon = null;
+        [Tooltip("How far in degrees the copilot's gun turns left or right.")]
         [SerializeField] protected float m_CoPilotWeaponYawLimit = 60f;
+        [Tooltip("How far in degrees the copilot's gun turns up or down.")]
         [SerializeField] protected float m_CoPilotWeaponPitchLimit = 30f;
+        [Tooltip("Offset of the HUD's copilot gun indicator (only y is used).")]
         [SerializeField] protected Vector2 m_CoPilotWeaponIndicatorOffset = Vector2.zero;
 
         private Transform m_Transform;

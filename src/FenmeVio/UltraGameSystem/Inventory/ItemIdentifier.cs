@@ -7,6 +7,7 @@ namespace FenmeVio.UltraGameSystem.Inventory
     /// </summary>
     public class ItemIdentifier : MonoBehaviour
     {
+        [Tooltip("The ID the object is found by (e.g. a weapon's holster ID).")]
         [SerializeField] protected int m_ID;
         public int ID { get => m_ID; }
     }

@@ -9,6 +9,7 @@ namespace FenmeVio.UltraGameSystem.Objects
     /// </summary>
     public class Projectile : NetworkBehaviour
     {
+        [Tooltip("The damage dealt to what the projectile hits.")]
         [SerializeField] protected float m_DamageAmount = 25f;
         [Tooltip("Seconds before a projectile that hit nothing is despawned.")]
         [SerializeField] protected float m_Lifetime = 5f;

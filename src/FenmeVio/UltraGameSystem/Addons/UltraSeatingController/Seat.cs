@@ -23,7 +23,9 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
         [SerializeField] protected Behaviour[] m_Components = new Behaviour[0];
         [Tooltip("A camera used instead of the character's camera while seated.")]
         [SerializeField] protected UnityEngine.Camera m_OverrideCamera = null;
+        [Tooltip("Use the camera pivot for the camera while seated (e.g. for smooth turret follow)?")]
         [SerializeField] protected bool m_UseCustomCameraPivot = false;
+        [Tooltip("The camera's parent while seated, with a custom camera pivot or vehicle weapons.")]
         [SerializeField] protected Transform m_CameraPivot = null;
 
         public Transform Transform => m_Transform;

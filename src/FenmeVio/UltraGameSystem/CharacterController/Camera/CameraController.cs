@@ -17,12 +17,15 @@ namespace FenmeVio.UltraGameSystem.CharacterController.Camera
             FixedUpdate
         }
 
+        [Tooltip("The update loop the camera moves in.")]
         [SerializeField] protected UpdateType m_UpdateType = UpdateType.LateUpdate;
         [Tooltip("The camera's offset from the character, in the camera's yaw frame.")]
         [SerializeField] protected Vector3 m_Offset = new Vector3(0.5f, 1.8f, -3.5f);
         [Tooltip("Degrees turned per unit of look input.")]
         [SerializeField] protected float m_LookSensitivity = 1f;
+        [Tooltip("The lowest pitch in degrees (negative looks up).")]
         [SerializeField] protected float m_MinPitch = -60f;
+        [Tooltip("The highest pitch in degrees (positive looks down).")]
         [SerializeField] protected float m_MaxPitch = 70f;
 
         private Transform m_Transform;
@@ -77,17 +80,26 @@ namespace FenmeVio.UltraGameSystem.CharacterController.Camera
 
         private void Update()
         {
-            if (m_UpdateType == UpdateType.Update) { UpdateCamera(Time.deltaTime); }
+            if (m_UpdateType == UpdateType.Update)
+            {
+                UpdateCamera(Time.deltaTime);
+            }
         }
 
         private void LateUpdate()
         {
-            if (m_UpdateType == UpdateType.LateUpdate) { UpdateCamera(Time.deltaTime); }
+            if (m_UpdateType == UpdateType.LateUpdate)
+            {
+                UpdateCamera(Time.deltaTime);
+            }
         }
 
         private void FixedUpdate()
         {
-            if (m_UpdateType == UpdateType.FixedUpdate) { UpdateCamera(Time.fixedDeltaTime); }
+            if (m_UpdateType == UpdateType.FixedUpdate)
+            {
+                UpdateCamera(Time.fixedDeltaTime);
+            }
         }
 
         private void UpdateCamera(float deltaTime)

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Example;
 using FenmeVio.UltraGameSystem.Addons.GameModes;
 using FenmeVio.UltraGameSystem.Addons.GameModes.Master;
@@ -137,21 +135,11 @@ namespace Tests
             Host.Reset();
             ModesScene.BuildMaster(GameType.CTF, 300f, 10f);
             ModesScene.BuildTeamManager();
-            var console = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                ModesScene.BuildZone(0, 0.25f, false);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            string log = WmsLog.Capture(() => ModesScene.BuildZone(0, 0.25f, false));
             var zone = UnityEngine.Object.FindFirstObjectByType<MPDMCaptureZoneCTF>();
             Host.RunFrames(1);
 
-            Assert.Contains("No renderer specified or found on CaptureZone", log.ToString());
+            Assert.Contains("No renderer specified or found on CaptureZone", log);
             Assert.True(zone != null);
         }
 

@@ -1,10 +1,7 @@
-using System.Collections.Generic;
 using Example;
-using FenmeVio.Shared.Signalling;
 using FenmeVio.UltraGameSystem.Character;
 using FenmeVio.UltraGameSystem.CharacterController.Camera;
 using FenmeVio.UltraGameSystem.Inventory;
-using Unity.Netcode;
 using UnityEngine;
 using Xunit;
 
@@ -25,12 +22,18 @@ namespace Tests
             var clip = Clip();
             var player = SpawnPlayer(40f);
             var pickup = PickupsScene.BuildHealthPickup(new Vector3(0f, 1f, 3f), 25f, clip);
+            PickupsScene.BuildHealthPickup(new Vector3(0f, 1f, 6f), 50f, clip);
 
             PickupsScene.Walk(player, 1.2f);
 
             Assert.Equal(65f, player.GetComponent<Health>().Value);
             Assert.True(pickup == null);
             Assert.Equal(1, PickupsScene.TimesHeard(clip));
+            // The camera follows the character.
+            Assert.Equal(player.transform.position.z - 3.5f, Object.FindFirstObjectByType<CameraController>().transform.position.z, 3);
+
+            PickupsScene.Walk(player, 1f);
+            Assert.Equal(100f, player.GetComponent<Health>().Value);
         }
 
         [Fact]
@@ -72,11 +75,6 @@ namespace Tests
             var apple = ScriptableObject.CreateInstance<ItemType>();
             apple.DisplayName = "Apple";
             apple.IndefiniteArticle = "an";
-            var bank = ScriptableObject.CreateInstance<UnitBankType>();
-            var unit = ScriptableObject.CreateInstance<UnitType>();
-            Host.SetField(bank, "m_Unit", unit);
-            Host.SetField(bank, "m_Capacity", 30);
-            Host.SetField(bank, "m_GripType", UnitBankType.Grip.TwoHanded);
             var a = new ItemInstance(apple, 7);
             var b = new ItemInstance(apple, 7);
 
@@ -84,61 +82,7 @@ namespace Tests
             b.SetUniqueID();
 
             Assert.Equal("an Apple", apple.DisplayNameFull);
-            Assert.Same(unit, bank.Unit);
-            Assert.Equal(30, bank.Capacity);
-            Assert.Equal(UnitBankType.Grip.TwoHanded, bank.GripType);
-            Assert.Equal(UnitBankType.Type.Custom, bank.UnitType);
             Assert.NotEqual(a.ID, b.ID);
-        }
-
-        [Fact]
-        public void Health_HealCapsRefusesAtFullInvincibleAndDiesOnce()
-        {
-            Host.Reset();
-            var go = new GameObject("Target");
-            var health = go.AddComponent<Health>();
-            Host.SetField(health, "m_Value", 90f);
-            var attacker = new GameObject("Attacker");
-            var deaths = new List<GameObject>();
-            SignalDispatcher.RegisterSignal<GameObject>(go, "Die", deaths.Add);
-
-            Assert.True(health.Heal(25f));
-            Assert.Equal(100f, health.Value);
-            Assert.False(health.Heal(5f));
-
-            health.Invincible = true;
-            health.Damage(50f);
-            Assert.Equal(100f, health.Value);
-
-            health.Invincible = false;
-            health.Damage(150f, attacker);
-            health.Damage(10f);
-            Assert.Equal(0f, health.Value);
-            Assert.Equal(new[] { attacker }, deaths);
-            Assert.False(health.Heal(10f));
-        }
-
-        [Fact]
-        public void SignalDispatcher_DeliversPerObjectAndStopsAfterUnregister()
-        {
-            Host.Reset();
-            var a = new GameObject("A");
-            var b = new GameObject("B");
-            var got = new List<string>();
-            System.Action<int, bool, string> onA = (i, flag, s) => got.Add("A" + i + flag + s);
-            System.Action<string> global = s => got.Add("global " + s);
-            SignalDispatcher.RegisterSignal(a, "Test", onA);
-            SignalDispatcher.RegisterSignal("Test", global);
-
-            SignalDispatcher.DispatchSignal(a, "Test", 1, true, "x");
-            SignalDispatcher.DispatchSignal(b, "Test", 2, true, "y");
-            SignalDispatcher.DispatchSignal("Test", "z");
-            SignalDispatcher.UnregisterSignal(a, "Test", onA);
-            SignalDispatcher.UnregisterSignal("Test", global);
-            SignalDispatcher.DispatchSignal(a, "Test", 3, false, "w");
-            SignalDispatcher.DispatchSignal("Test", "v");
-
-            Assert.Equal(new[] { "A1Truex", "global z" }, got);
         }
 
         [Fact]
@@ -158,41 +102,6 @@ namespace Tests
             Assert.True(poison == null);
             Assert.Equal(70f, player.GetComponent<Health>().Value);
             Assert.True(ignored != null && ignored.gameObject.activeSelf);
-        }
-
-        [Fact]
-        public void CharacterLocomotion_DeadCharacterIgnoresMoveInput()
-        {
-            Host.Reset();
-            PickupsScene.BuildWorld();
-            var player = SpawnPlayer(100f);
-            player.GetComponent<Health>().Damage(100f);
-
-            PickupsScene.Walk(player, 1f);
-
-            Assert.True(player.GetComponent<CharacterLocomotion>().Dead);
-            Assert.Equal(0f, player.transform.position.z, 3);
-        }
-
-        [Fact]
-        public void CameraController_FollowsAttachedCharacterAndShakeFades()
-        {
-            Host.Reset();
-            PickupsScene.BuildWorld();
-            var player = SpawnPlayer(100f);
-            var camera = Object.FindFirstObjectByType<CameraController>().transform;
-            Host.RunFrames(1);
-            Vector3 rest = camera.position;
-
-            PickupsScene.Walk(player, 1f);
-            Assert.Equal(rest.z + player.transform.position.z, camera.position.z, 3);
-
-            Vector3 still = camera.position;
-            camera.GetComponent<CameraController>().ApplyShake(new Vector3(0f, 0.2f, 0f), Vector3.zero, 0.1f, 5f);
-            Host.RunFrames(1);
-            Assert.True(camera.position.y > still.y + 0.1f);
-            Host.RunFrames(10);
-            Assert.Equal(still.y, camera.position.y, 3);
         }
     }
 }

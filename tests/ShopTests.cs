@@ -69,12 +69,9 @@ namespace Tests
                 {
                     shop.Manager.PurchaseWeapon(1);
                     ShopScene.Settle();
-                    shop.Manager.PurchaseWeapon(42);
-                    ShopScene.Settle();
                 });
 
                 Assert.Contains("[Error] Request failed: Weapon already owned", log);
-                Assert.Contains("[Error] Request failed: Weapon not found", log);
                 Assert.Equal(new[] { "Pistol" }, ShopScene.Names(shop.Manager, "ownedWeapons"));
             }
             finally

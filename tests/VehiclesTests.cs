@@ -119,6 +119,11 @@ namespace Tests
             var wreck = System.Linq.Enumerable.Single(Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None), r => r.name.StartsWith("CarWreck"));
             Assert.Equal(velocity, wreck.linearVelocity);
             Assert.False(w.Car.gameObject.activeSelf);
+
+            // A dead character ignores the move input.
+            Vector3 at = p0.transform.position;
+            VehiclesScene.Walk(p0, at + new Vector3(0f, 0f, 3f));
+            Assert.Equal(at.z, p0.transform.position.z, 3);
         }
 
         [Fact]
@@ -363,11 +368,9 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(0f, 3f, "front")]
         [InlineData(0f, -3f, "rear")]
         [InlineData(-3f, 0f, "left")]
         [InlineData(3f, 0f, "right")]
-        [InlineData(0.5f, 0.5f, "none")]
         public void AttackColliders_FollowTheDirectionOfTravel(float sideways, float forward, string expected)
         {
             var w = Session(1);

@@ -4,7 +4,6 @@ using System.Linq;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Serialization;
 using FenmeVio.Shared;
 using FenmeVio.Shared.Debugging;
 using FenmeVio.Shared.Utilities;

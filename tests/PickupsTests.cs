@@ -55,12 +55,12 @@ namespace Tests
             Assert.True(again != null && again.gameObject.activeSelf);
             Assert.Equal("Pistol", inventory.GetEquippedWeapon().name);
 
-            PickupsScene.Tap(actions.Item[1]);
+            WeaponsScene.Tap(actions.Item[1]);
             Assert.Equal("Rifle", inventory.GetEquippedWeapon().name);
             Assert.Equal(2, animator.GetInteger("WeaponGrip"));
-            PickupsScene.Tap(actions.Next);
+            WeaponsScene.Tap(actions.Next);
             Assert.Equal("Pistol", inventory.GetEquippedWeapon().name);
-            PickupsScene.Tap(actions.Item[0]);
+            WeaponsScene.Tap(actions.Item[0]);
             Assert.Null(inventory.GetEquippedWeapon());
             Assert.Equal(0, animator.GetInteger("WeaponType"));
         }

@@ -259,7 +259,7 @@ namespace Tests
             Host.RunFrames(2);
 
             Transform rifle = rig.Rifle.transform;
-            float offTarget = Vector3.Angle(rifle.forward, rig.Locomotion.LookPosition - rifle.position);
+            float offTarget = Quaternion.Angle(rifle.rotation, Quaternion.LookRotation(rig.Locomotion.LookPosition - rifle.position));
             if (clamped)
             {
                 Assert.Equal(5f, Quaternion.Angle(rest, rifle.localRotation), 2);
@@ -327,7 +327,7 @@ namespace Tests
             Assert.True(master.IsFrozen);
             Assert.Equal(0f, rig.Animator.GetFloat("Forward"));
             Assert.False(rig.Animator.GetBool("IsMoving"));
-            rig.Animator.SetFloat("Forward", 5f);
+            rig.Animator.SetFloat(Animator.StringToHash("Forward"), 5f);
             Host.RunFrames(2);
             Assert.Equal(5f, rig.Animator.GetFloat("Forward"));
 

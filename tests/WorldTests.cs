@@ -144,7 +144,7 @@ namespace Tests
             wreck.AddComponent<ObjectCleaner>();
             var debris = new GameObject("Debris");
             debris.transform.SetParent(wreck.transform);
-            var decal = new GameObject("BloodDecal").AddComponent<MeshRenderer>();
+            var decal = new GameObject("BloodDecal").AddComponent<Renderer>();
             decal.transform.SetParent(wreck.transform);
             var hidden = new GameObject("Hidden");
             hidden.SetActive(false);

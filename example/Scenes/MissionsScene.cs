@@ -59,12 +59,6 @@ namespace Example
             crate.GetComponent<Rigidbody>().linearVelocity = new Vector3(10f, 0f, 0f);
             Host.RunSeconds(1.5f);
             Console.WriteLine("crate at " + crate.transform.position + "; active missions: " + Describe(m.Spawner));
-
-            Console.WriteLine("-- a spawner with no mission prefabs --");
-            Host.Reset();
-            BuildNetwork(null);
-            BuildSpawner(Vector3.zero, 1 << PlayerLayer);
-            NetworkManager.Singleton.StartHost();
         }
 
         /// <summary>

@@ -146,17 +146,6 @@ namespace Example
         }
 
         /// <summary>
-        /// Presses a button action for one frame and releases it the next.
-        /// </summary>
-        public static void Tap(UnityEngine.InputSystem.InputAction action)
-        {
-            action.Press();
-            Host.RunFrames(1);
-            action.Release();
-            Host.RunFrames(1);
-        }
-
-        /// <summary>
         /// How many times the clip was heard in this process (one-shot sounds at a point).
         /// </summary>
         public static int TimesHeard(AudioClip clip) =>
@@ -241,7 +230,8 @@ namespace Example
 
             foreach (var (key, label) in new[] { (actions.Previous, "previous"), (actions.Next, "next"), (actions.Item[1], "key 1"), (actions.Item[2], "key 2"), (actions.Item[0], "key 0") })
             {
-                Tap(key);
+                WeaponsScene.Tap(key);
+                Host.RunFrames(1); // the next frame's IK pass takes the new hand targets
                 Show(label);
             }
         }

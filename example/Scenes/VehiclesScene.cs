@@ -48,13 +48,6 @@ namespace Example
             Host.RunFrames(2);
             Say("HUD active after the local character attached: " + w.Hud.gameObject.activeSelf);
 
-            Say("\n== J12 attack colliders: a truck shoves the parked car sideways, then the other way");
-            foreach (float push in new[] { 3f, -3f, -3f, 3f })
-            {
-                w.CarBody.AddForce(w.Car.transform.right * push, ForceMode.VelocityChange);
-                Watch(w, 10);
-            }
-
             Say("\n== J11 boarding");
             Interact(p0);
             Say("P0 interacts 6 m away: " + Seats(w.Car));
@@ -69,10 +62,6 @@ namespace Example
             Say("P2 tries the full car: " + Seats(w.Car));
             Interact(p0);
             Report(w, w.Car, p0, "leaves");
-            Interact(p2);
-            Report(w, w.Car, p2, "boards");
-            Interact(p2);
-            Report(w, w.Car, p2, "leaves");
             w.Car.SetLocked(true);
             Interact(p0);
             Say("P0 tries the locked car: " + Seats(w.Car));
@@ -375,7 +364,6 @@ namespace Example
             if (source == w.Car)
             {
                 Say($"  car control {w.Rcc.canControl}, engine {w.Rcc.engineRunning}, parked obstacle {w.ParkedObstacle.enabled}; door trigger {animator.GetBool("OpenCloseDoor")}, left side {animator.GetBool("IsOnLeftSide")}");
-                animator.ResetTrigger("OpenCloseDoor"); // the animator takes the trigger
             }
         }
 

@@ -46,7 +46,7 @@ namespace Example
             var cameraObject = new GameObject("Main Camera");
             cameraObject.AddComponent<UnityEngine.Camera>();
             var camera = cameraObject.AddComponent<CameraController>();
-            Set(camera, ("m_Offset", new Vector3(0f, 1.5f, -3.5f)));
+            Set(camera, ("m_Offset", new Vector3(0f, 0.5f, -3.5f)));
 
             // Prefabs are active children of an inactive holder.
             var prefabs = new GameObject("Prefabs");
@@ -57,8 +57,8 @@ namespace Example
             rocket.AddComponent<NetworkObject>();
             rocket.AddComponent<Projectile>();
 
-            var player = Child(prefabs, "Player", Vector3.zero);
-            player.AddComponent<UnityEngine.CharacterController>().center = new Vector3(0f, 1f, 0f);
+            var player = Child(prefabs, "Player", new Vector3(0f, 1f, 0f));
+            player.AddComponent<UnityEngine.CharacterController>();
             player.AddComponent<NetworkObject>();
             player.AddComponent<PlayerInput>();
             Set(player.AddComponent<CharacterLocomotion>(), ("m_MovementStyle", moveStyle));
@@ -69,7 +69,7 @@ namespace Example
             player.AddComponent<MPPlayerStats>();
             player.AddComponent<MPPlayer>();
             player.AddComponent<MPLocalPlayer>();
-            Set(Child(player, "RifleHolstered", new Vector3(-0.3f, 1.2f, -0.3f)).AddComponent<ItemIdentifier>(), ("m_ID", 100));
+            Set(Child(player, "RifleHolstered", new Vector3(-0.3f, 0.2f, -0.3f)).AddComponent<ItemIdentifier>(), ("m_ID", 100));
 
             var rifle = Weapon(player, "Rifle", 0, tracer);
             var flash = Child(rifle.gameObject, "MuzzleFlash", new Vector3(0f, 0f, 0.6f));
@@ -98,13 +98,14 @@ namespace Example
                 Animator = spawned.GetComponent<Animator>(),
                 IK = spawned.GetComponent<IKController>(),
                 Rifle = weapons[0], Pistol = weapons[1], Launcher = weapons[2],
-                RifleHolster = spawned.transform.Find("RifleHolstered").gameObject,
+                RifleHolster = ItemIdentifierManager.GetItemInRootByID(spawned.transform, 100),
                 Camera = camera,
                 Target = target,
             };
         }
 
-        private static void Set(object target, params (string name, object value)[] fields)
+        /// <summary>Sets serialized fields by name, as a saved scene would.</summary>
+        public static void Set(object target, params (string name, object value)[] fields)
         {
             foreach (var (name, value) in fields)
             {
@@ -112,12 +113,11 @@ namespace Example
             }
         }
 
-        private static GameObject Box(string name, Vector3 position, Vector3 scale)
+        private static GameObject Box(string name, Vector3 position, Vector3 size)
         {
             var box = new GameObject(name);
             box.transform.position = position;
-            box.transform.localScale = scale;
-            box.AddComponent<BoxCollider>();
+            box.AddComponent<BoxCollider>().size = size;
             return box;
         }
 
@@ -132,7 +132,7 @@ namespace Example
         /// <summary>A weapon in the right hand (holstered at start) with fire point and grip.</summary>
         private static CharacterWeapon Weapon(GameObject player, string name, int id, GameObject tracer)
         {
-            var weapon = Child(player, name, new Vector3(0.3f, 1.4f, 0.5f)).AddComponent<CharacterWeapon>();
+            var weapon = Child(player, name, new Vector3(0.3f, 0.4f, 0.5f)).AddComponent<CharacterWeapon>();
             var muzzle = Child(weapon.gameObject, "FirePoint", new Vector3(0f, 0f, 0.5f)).transform;
             Set(weapon, ("m_ID", id), ("m_WeaponName", name), ("m_AnimatorID", id + 1), ("m_FireLocation", muzzle), ("m_TracerLocation", muzzle),
                 ("m_Tracer", tracer), ("m_RightHandTarget", Child(weapon.gameObject, "Grip", new Vector3(0f, -0.1f, 0f)).transform),
@@ -160,28 +160,11 @@ namespace Example
             return $"clip {Clip(weapon)}, reserve {weapon.RemainingAmmo}";
         }
 
-        private static readonly string[] s_Parameters = { "Forward", "Strafe", "VerticalMove", "IsMoving", "IsRunning", "IsGrounded", "IsZooming",
-            "IsAttacking", "IsCrouching", "IsReloading", "StartReload", "WeaponType", "WeaponGrip", "AbilityChange", "AbilityIndex", "AbilityIntData" };
-        private static readonly Dictionary<string, string> s_Shown = new Dictionary<string, string>();
-
-        /// <summary>Prints the animator parameters that changed since last shown.</summary>
-        private static void AnimatorChanges(Animator animator)
+        /// <summary>Prints the locomotion parameters J10 drives.</summary>
+        private static void LocomotionParameters(Animator animator)
         {
-            var changes = new List<string>();
-            for (int i = 0; i < s_Parameters.Length; i++)
-            {
-                string name = s_Parameters[i];
-                string value = i < 3 ? animator.GetFloat(name).ToString("0.##") : i < 11 || i == 13 ? animator.GetBool(name).ToString() : animator.GetInteger(name).ToString();
-                if (!s_Shown.TryGetValue(animator.GetHashCode() + name, out var shown) || shown != value)
-                {
-                    s_Shown[animator.GetHashCode() + name] = value;
-                    changes.Add(name + "=" + value);
-                }
-            }
-            if (changes.Count > 0)
-            {
-                Console.WriteLine($"  animator {animator.name}: " + string.Join(", ", changes));
-            }
+            Console.WriteLine($"  animator {animator.name}: Forward={animator.GetFloat("Forward"):0.##}, Strafe={animator.GetFloat("Strafe"):0.##}, " +
+                $"IsMoving={animator.GetBool("IsMoving")}, IsRunning={animator.GetBool("IsRunning")}");
         }
 
         /// <summary>Holds the action (then releases it), printing each shot and reload.</summary>
@@ -221,7 +204,7 @@ namespace Example
             rig.Input.Player.Look.SetValue(Vector2.zero);
             Host.RunFrames(2);
             Transform rifle = rig.Rifle.transform;
-            Console.WriteLine($"  {label}: rifle {Vector3.Angle(rifle.forward, rig.Locomotion.LookPosition - rifle.position):0.0} deg off the look point, " +
+            Console.WriteLine($"  {label}: rifle {Quaternion.Angle(rifle.rotation, Quaternion.LookRotation(rig.Locomotion.LookPosition - rifle.position)):0.0} deg off the look point, " +
                 $"turned {Quaternion.Angle(rest, rifle.localRotation):0.0} (max 5)");
         }
 
@@ -231,12 +214,10 @@ namespace Example
             var rig = Build();
             var input = rig.Input.Player;
             Console.WriteLine($"Player spawned for client {rig.Player.GetComponent<NetworkObject>().OwnerClientId}; target health {rig.Target.Value}");
-            AnimatorChanges(rig.Animator);
 
             Console.WriteLine($"-- J9 holster: holstered rifle shown {rig.RifleHolster.activeSelf}; key 1 equips the rifle");
             Tap(input.Item[1]);
             Console.WriteLine($"  equipped {rig.Inventory.GetEquippedWeapon().WeaponName}, holstered rifle shown {rig.RifleHolster.activeSelf}");
-            AnimatorChanges(rig.Animator);
 
             Console.WriteLine($"-- J6 hitscan: fire held 0.5 s (use rate 0.1 s, damage 10), {Ammo(rig.Rifle)}");
             Hold(rig, input.Attack, rig.Rifle, 0.5f);
@@ -285,24 +266,23 @@ namespace Example
             Console.WriteLine($"  t={Time.time:0.00} launcher local position {rig.Launcher.transform.localPosition} (rest + (0, sin 30, cos 30) * 0.5)");
             Tap(input.Item[0]);
             Console.WriteLine($"-- J9 holster: key 0, equipped {rig.Inventory.GetEquippedWeapon()?.WeaponName ?? "nothing"}, holstered rifle shown {rig.RifleHolster.activeSelf}");
-            AnimatorChanges(rig.Animator);
 
             Console.WriteLine("-- J10 adventure style: move (-0.8, 0.3), then with sprint");
             input.Move.SetValue(new Vector2(-0.8f, 0.3f));
             Host.RunFrames(2);
-            AnimatorChanges(rig.Animator);
+            LocomotionParameters(rig.Animator);
             input.Sprint.Press();
             Host.RunFrames(2);
-            AnimatorChanges(rig.Animator);
+            LocomotionParameters(rig.Animator);
             Console.WriteLine("-- J10 tank control, sprinting: raw input");
             Set(rig.Locomotion, ("m_MovementStyle", MoveStyle.ThirdPersonTankControl));
             Host.RunFrames(2);
-            AnimatorChanges(rig.Animator);
+            LocomotionParameters(rig.Animator);
             Console.WriteLine("-- J10 combat style, sprinting: move (0.5, -0.6)");
             Set(rig.Locomotion, ("m_MovementStyle", MoveStyle.ThirdPersonCombat));
             input.Move.SetValue(new Vector2(0.5f, -0.6f));
             Host.RunFrames(2);
-            AnimatorChanges(rig.Animator);
+            LocomotionParameters(rig.Animator);
             input.Sprint.Release();
 
             Console.WriteLine("-- J10 blocked input: the round ends (MPMaster freezes play), then resumes");
@@ -312,18 +292,19 @@ namespace Example
             {
                 Host.RunSeconds(seconds);
                 Console.WriteLine($"  frozen {master.IsFrozen}, movement allowed {rig.Locomotion.AllowMovementInput}");
-                AnimatorChanges(rig.Animator);
+                LocomotionParameters(rig.Animator);
             }
             UnityEngine.Object.Destroy(master.gameObject);
 
             Console.WriteLine("-- J10 ability change, then a humanoid and a non-humanoid model");
             rig.Player.GetComponent<CharacterAnimator>().UpdateAbilityAnimatorParameters(4, 2);
-            AnimatorChanges(rig.Animator);
+            Console.WriteLine($"  animator {rig.Animator.name}: AbilityChange={rig.Animator.GetBool("AbilityChange")}, " +
+                $"AbilityIndex={rig.Animator.GetInteger("AbilityIndex")}, AbilityIntData={rig.Animator.GetInteger("AbilityIntData")}");
             var human = Child(rig.Player, "HumanModel", Vector3.zero).AddComponent<Animator>();
             SignalDispatcher.DispatchSignal(rig.Player, "SwitchCharacterModel", human.gameObject);
             input.Move.SetValue(new Vector2(0f, 1f));
             Host.RunFrames(2);
-            AnimatorChanges(human);
+            LocomotionParameters(human);
             var robot = Child(rig.Player, "RobotModel", Vector3.zero).AddComponent<Animator>();
             robot.isHuman = false;
             SignalDispatcher.DispatchSignal(rig.Player, "SwitchCharacterModel", robot.gameObject);

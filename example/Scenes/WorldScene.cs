@@ -129,7 +129,7 @@ namespace Example
             wreck.AddComponent<ObjectCleaner>();
             var debris = new GameObject("Debris");
             debris.transform.SetParent(wreck.transform);
-            var decal = new GameObject("ScorchDecal").AddComponent<MeshRenderer>();
+            var decal = new GameObject("ScorchDecal").AddComponent<Renderer>();
             decal.transform.SetParent(wreck.transform);
             Console.WriteLine("children before re-enable: " + Children(wreck.transform));
             wreck.SetActive(false);
@@ -300,8 +300,7 @@ namespace Example
             go.SetActive(false);
             go.transform.SetParent(parent, false);
             var component = go.AddComponent<T>();
-            foreach (var (field, value) in fields)
-                Host.SetField(component, field, value);
+            WeaponsScene.Set(component, fields);
             go.SetActive(true);
             return component;
         }

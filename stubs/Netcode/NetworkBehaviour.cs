@@ -1,9 +1,7 @@
 // Stand-in for Unity Netcode for GameObjects' NetworkBehaviour, NetworkVariable<T> and the RPC
 // attributes. One process: the network state is read from the NetworkManager and the nearest
-// NetworkObject; an RPC method call simply runs its body here; a NetworkVariable raises
-// OnValueChanged when its value changes.
+// NetworkObject; an RPC method call simply runs its body here.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace Unity.Netcode
@@ -56,10 +54,6 @@ namespace Unity.Netcode
     [Serializable]
     public class NetworkVariable<T>
     {
-        public delegate void OnValueChangedDelegate(T previousValue, T newValue);
-
-        public OnValueChangedDelegate OnValueChanged;
-
         private T m_Value;
 
         public NetworkVariable(T value = default)
@@ -70,16 +64,7 @@ namespace Unity.Netcode
         public T Value
         {
             get => m_Value;
-            set
-            {
-                if (EqualityComparer<T>.Default.Equals(m_Value, value))
-                {
-                    return;
-                }
-                T previous = m_Value;
-                m_Value = value;
-                OnValueChanged?.Invoke(previous, value);
-            }
+            set => m_Value = value;
         }
     }
 

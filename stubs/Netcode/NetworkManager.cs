@@ -10,7 +10,6 @@ namespace Unity.Netcode
 {
     public class NetworkClient
     {
-        public ulong ClientId;
         public NetworkObject PlayerObject;
     }
 
@@ -77,21 +76,6 @@ namespace Unity.Netcode
             return clientId;
         }
 
-        /// <summary>Host side: the client leaves; its player object is despawned and destroyed.</summary>
-        public void DisconnectClient(ulong clientId)
-        {
-            if (!ConnectedClients.TryGetValue(clientId, out var client))
-            {
-                return;
-            }
-            if (client.PlayerObject != null && client.PlayerObject.IsSpawned)
-            {
-                client.PlayerObject.Despawn();
-            }
-            ConnectedClients.Remove(clientId);
-            OnClientDisconnectCallback?.Invoke(clientId);
-        }
-
         /// <summary>Which client this process shows; IsOwner and IsLocalPlayer follow it.</summary>
         public void SetLocalClient(ulong clientId)
         {
@@ -124,7 +108,7 @@ namespace Unity.Netcode
 
         private void AddClient(ulong clientId)
         {
-            ConnectedClients[clientId] = new NetworkClient { ClientId = clientId };
+            ConnectedClients[clientId] = new NetworkClient();
             if (NetworkConfig.PlayerPrefab != null)
             {
                 GameObject player = Instantiate(NetworkConfig.PlayerPrefab);

@@ -6,8 +6,7 @@ namespace Unity.Netcode.Components
     {
         public enum AuthorityModes
         {
-            Server,
-            Owner
+            Server
         }
 
         public AuthorityModes AuthorityMode;

@@ -11,8 +11,7 @@ namespace Unity.Collections
 {
     public enum Allocator
     {
-        Temp,
-        Persistent
+        Temp
     }
 }
 
@@ -25,7 +24,6 @@ namespace Unity.Netcode
 
     public interface IReaderWriter
     {
-        bool IsReader { get; }
         bool IsWriter { get; }
         FastBufferReader GetFastBufferReader();
         FastBufferWriter GetFastBufferWriter();
@@ -43,7 +41,6 @@ namespace Unity.Netcode
             m_Writer = writer;
         }
 
-        public bool IsReader => m_Reader != null;
         public bool IsWriter => m_Writer != null;
         public FastBufferReader GetFastBufferReader() => m_Reader ?? throw new InvalidOperationException("This serializer is a writer.");
         public FastBufferWriter GetFastBufferWriter() => m_Writer ?? throw new InvalidOperationException("This serializer is a reader.");
@@ -58,7 +55,6 @@ namespace Unity.Netcode
             m_Impl = impl;
         }
 
-        public bool IsReader => m_Impl.IsReader;
         public bool IsWriter => m_Impl.IsWriter;
         public FastBufferReader GetFastBufferReader() => m_Impl.GetFastBufferReader();
         public FastBufferWriter GetFastBufferWriter() => m_Impl.GetFastBufferWriter();
@@ -72,13 +68,11 @@ namespace Unity.Netcode
         }
 
         private byte[] m_Buffer;
-        private readonly int m_MaxSize;
 
-        /// <summary>A buffer of size bytes that grows up to maxSize (no growth when maxSize is smaller).</summary>
-        public FastBufferWriter(int size, Allocator allocator, int maxSize = -1)
+        /// <summary>A buffer of size bytes.</summary>
+        public FastBufferWriter(int size, Allocator allocator)
         {
             m_Buffer = new byte[size];
-            m_MaxSize = Math.Max(size, maxSize);
         }
 
         public int Length { get; private set; }
@@ -114,11 +108,7 @@ namespace Unity.Netcode
         {
             if (Length + count > m_Buffer.Length)
             {
-                if (Length + count > m_MaxSize)
-                {
-                    throw new OverflowException("Writing past the end of the buffer");
-                }
-                Array.Resize(ref m_Buffer, Math.Min(m_MaxSize, Math.Max(Length + count, m_Buffer.Length * 2)));
+                throw new OverflowException("Writing past the end of the buffer");
             }
             var span = m_Buffer.AsSpan(Length, count);
             Length += count;
@@ -131,13 +121,9 @@ namespace Unity.Netcode
         private byte[] m_Buffer;
         private int m_Position;
 
-        public FastBufferReader(FastBufferWriter writer, Allocator allocator) : this(writer.ToArray(), allocator)
+        public FastBufferReader(FastBufferWriter writer, Allocator allocator)
         {
-        }
-
-        public FastBufferReader(byte[] buffer, Allocator allocator)
-        {
-            m_Buffer = (byte[])buffer.Clone();
+            m_Buffer = writer.ToArray();
         }
 
         public void ReadValueSafe<T>(out T value) where T : unmanaged

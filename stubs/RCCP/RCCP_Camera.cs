@@ -1,12 +1,10 @@
-// Stand-in for the car-physics asset's RCCP_Camera: a third-person vehicle camera that follows its
-// target car from behind and above.
+// Stand-in for the car-physics asset's RCCP_Camera: the third-person vehicle camera, which holds its
+// target car and auto-focus setting (nothing here reads where it looks from).
 using UnityEngine;
 
 public class RCCP_Camera : MonoBehaviour
 {
     public bool TPSAutoFocus = true;
-    public float TPSDistance = 6f;
-    public float TPSHeight = 2f;
 
     public RCCP_CarController Target { get; private set; }
 
@@ -18,16 +16,5 @@ public class RCCP_Camera : MonoBehaviour
     public void RemoveTarget()
     {
         Target = null;
-    }
-
-    private void LateUpdate()
-    {
-        if (Target == null)
-        {
-            return;
-        }
-        Transform target = Target.transform;
-        transform.position = target.position - target.forward * TPSDistance + Vector3.up * TPSHeight;
-        transform.rotation = Quaternion.LookRotation(target.position - transform.position);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the car-physics asset's scene-wide singletons: RCCP_Singleton<T> (the scene's
-// instance, created when there is none), RCCP_SceneManager (the player's active vehicle),
+// instance, created when there is none), RCCP_SceneManager (where the player's vehicle registers),
 // RCCP_InputManager (the device: the host sets `inputs`), RCCP_Inputs, and the marker components
 // RCCP_Input and RCCP_AI that the game only looks for.
 using UnityEngine;
@@ -25,18 +25,15 @@ public class RCCP_Singleton<T> : MonoBehaviour where T : MonoBehaviour
     }
 }
 
+/// <summary>Nothing here reads the registered vehicle, so it is not kept.</summary>
 public class RCCP_SceneManager : RCCP_Singleton<RCCP_SceneManager>
 {
-    public RCCP_CarController activePlayerVehicle;
-
     public void RegisterPlayer(RCCP_CarController playerVehicle)
     {
-        activePlayerVehicle = playerVehicle;
     }
 
     public void DeRegisterPlayer()
     {
-        activePlayerVehicle = null;
     }
 }
 

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -30,21 +29,16 @@ namespace WeaponsServer
 
     public class WeaponsHttpServer
     {
-        private readonly List<WeaponEntry> m_Catalogue;
+        /// <summary>A small catalogue: pistol, rifle, shotgun.</summary>
+        private readonly List<WeaponEntry> m_Catalogue = new List<WeaponEntry>
+        {
+            new WeaponEntry { Id = 1, Name = "Pistol", Description = "Sidearm", Price = 100, Damage = 20, FireRate = 3, ReloadTime = 1.2f, Range = 50, Accuracy = 0.8f, Weight = 1 },
+            new WeaponEntry { Id = 2, Name = "Rifle", Description = "Automatic rifle", Price = 500, Damage = 30, FireRate = 10, ReloadTime = 2, Range = 150, Accuracy = 0.7f, Weight = 4 },
+            new WeaponEntry { Id = 3, Name = "Shotgun", Description = "Pump shotgun", Price = 350, Damage = 60, FireRate = 1, ReloadTime = 3, Range = 20, Accuracy = 0.5f, Weight = 3.5f },
+        };
         private readonly Dictionary<string, List<WeaponEntry>> m_Owned = new Dictionary<string, List<WeaponEntry>>();
         private readonly object m_Lock = new object();
         private HttpListener m_Listener;
-
-        /// <summary>Serves the given catalogue, or a small default one (pistol, rifle, shotgun).</summary>
-        public WeaponsHttpServer(IEnumerable<WeaponEntry> catalogue = null)
-        {
-            m_Catalogue = catalogue != null ? catalogue.ToList() : new List<WeaponEntry>
-            {
-                new WeaponEntry { Id = 1, Name = "Pistol", Description = "Sidearm", Price = 100, Damage = 20, FireRate = 3, ReloadTime = 1.2f, Range = 50, Accuracy = 0.8f, Weight = 1 },
-                new WeaponEntry { Id = 2, Name = "Rifle", Description = "Automatic rifle", Price = 500, Damage = 30, FireRate = 10, ReloadTime = 2, Range = 150, Accuracy = 0.7f, Weight = 4 },
-                new WeaponEntry { Id = 3, Name = "Shotgun", Description = "Pump shotgun", Price = 350, Damage = 60, FireRate = 1, ReloadTime = 3, Range = 20, Accuracy = 0.5f, Weight = 3.5f },
-            };
-        }
 
         /// <summary>Registers a signed-in player's session token, owning nothing yet.</summary>
         public void AddPlayer(string token)
@@ -125,7 +119,7 @@ namespace WeaponsServer
                         return Answer(true, "Available weapons", m_Catalogue);
                     case "getOwnedWeapons":
                         return Answer(true, "Owned weapons", owned);
-                    case "purchaseWeapon":
+                    default: // purchaseWeapon, the one action left
                         form.TryGetValue("weaponId", out string idText);
                         int.TryParse(idText, out int weaponId);
                         WeaponEntry weapon = m_Catalogue.Find(w => w.Id == weaponId);
@@ -139,8 +133,6 @@ namespace WeaponsServer
                         }
                         owned.Add(weapon);
                         return Answer(true, "Weapon purchased", weapon);
-                    default:
-                        return Answer(false, "Unknown action", null);
                 }
             }
         }

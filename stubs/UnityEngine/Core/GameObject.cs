@@ -1,12 +1,10 @@
 // Stand-in for the Unity engine's GameObject: components, activation (Awake/OnEnable/OnDisable on
-// change), layer, tag, component look-ups and SendMessage.
+// change), layer, tag, component look-ups and messages to its components.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine;
-
-public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 public sealed class GameObject : Object
 {
@@ -158,16 +156,12 @@ public sealed class GameObject : Object
         return default;
     }
 
-    public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+    /// <summary>To each component that has the method; none need have it.</summary>
+    internal void SendMessage(string methodName, object value)
     {
-        bool received = false;
         foreach (Component c in Components.ToArray())
         {
-            received |= Host.Send(c, methodName, value);
-        }
-        if (!received && options == SendMessageOptions.RequireReceiver)
-        {
-            Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            Host.Send(c, methodName, value);
         }
     }
 }

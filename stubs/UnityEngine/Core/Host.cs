@@ -101,7 +101,7 @@ public static class Host
     }
 
     /// <summary>A returned IEnumerator runs as a coroutine; exceptions are logged, as in Unity.</summary>
-    internal static bool Send(Component target, string message, object value = null)
+    internal static void Send(Component target, string message, object value = null)
     {
         MethodInfo method = FindMethod(target.GetType(), message);
         try
@@ -116,7 +116,6 @@ public static class Host
         {
             Debug.LogException(e.InnerException);
         }
-        return method != null;
     }
 
     internal static void Register(GameObject go) => s_Objects.Add(go);

@@ -10,7 +10,7 @@ namespace UnityEngine;
 
 public enum FindObjectsInactive { Exclude, Include }
 
-public enum FindObjectsSortMode { None, InstanceID }
+public enum FindObjectsSortMode { None }
 
 public class Object
 {

@@ -10,7 +10,6 @@ public class Transform : Component, IEnumerable
 {
     private Vector3 m_LocalPosition;
     private Quaternion m_LocalRotation = Quaternion.identity;
-    private Vector3 m_LocalScale = Vector3.one;
     [NonSerialized] private Transform m_Parent;
     [NonSerialized] private readonly List<Transform> m_Children = new();
 
@@ -24,12 +23,6 @@ public class Transform : Component, IEnumerable
     {
         get { return m_LocalRotation; }
         set { m_LocalRotation = value.normalized; }
-    }
-
-    public Vector3 localScale
-    {
-        get { return m_LocalScale; }
-        set { m_LocalScale = value; }
     }
 
     public Vector3 localEulerAngles => m_LocalRotation.eulerAngles;
@@ -48,8 +41,6 @@ public class Transform : Component, IEnumerable
 
     public Vector3 eulerAngles => rotation.eulerAngles;
 
-    public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
-
     public Vector3 forward => rotation * Vector3.forward;
 
     public Vector3 up => rotation * Vector3.up;
@@ -66,16 +57,6 @@ public class Transform : Component, IEnumerable
 
     public Transform GetChild(int index) => m_Children[index];
 
-    public Transform Find(string path)
-    {
-        Transform found = this;
-        foreach (string part in path.Split('/'))
-        {
-            found = found?.m_Children.Find(c => c.name == part);
-        }
-        return found;
-    }
-
     public bool IsChildOf(Transform parent) => this == parent || m_Parent != null && m_Parent.IsChildOf(parent);
 
     /// <summary>Over a snapshot of the children.</summary>
@@ -86,12 +67,10 @@ public class Transform : Component, IEnumerable
         bool wasActive = gameObject.activeInHierarchy;
         Vector3 worldPosition = position;
         Quaternion worldRotation = rotation;
-        Vector3 worldScale = lossyScale;
         SetParentQuiet(parent);
         if (worldPositionStays)
         {
             SetPositionAndRotation(worldPosition, worldRotation);
-            m_LocalScale = parent == null ? worldScale : Vector3.Scale(worldScale, Reciprocal(parent.lossyScale));
         }
         if (wasActive != gameObject.activeInHierarchy)
         {
@@ -114,19 +93,17 @@ public class Transform : Component, IEnumerable
 
     public Vector3 TransformPoint(Vector3 point)
     {
-        Vector3 p = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, point);
+        Vector3 p = m_LocalPosition + m_LocalRotation * point;
         return m_Parent == null ? p : m_Parent.TransformPoint(p);
     }
 
     public Vector3 InverseTransformPoint(Vector3 point)
     {
         Vector3 p = m_Parent == null ? point : m_Parent.InverseTransformPoint(point);
-        return Vector3.Scale(Reciprocal(m_LocalScale), Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition));
+        return Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
     }
 
     public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-    private static Vector3 Reciprocal(Vector3 s) => new Vector3(s.x == 0f ? 0f : 1f / s.x, s.y == 0f ? 0f : 1f / s.y, s.z == 0f ? 0f : 1f / s.z);
 }
 
 /// <summary>A UI transform: its anchored position and size (pivot in the middle).</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the Unity Input System's InputAction: the host is the device. Press/Release/SetValue
 // set the action's state; the scripts read it (ReadValue, IsPressed, WasPressedThisFrame) and hear
-// performed/canceled, while the action is enabled.
+// performed, while the action is enabled.
 using System;
 using System.Collections.Generic;
 
@@ -12,18 +12,14 @@ namespace UnityEngine.InputSystem
         private bool m_Pressed;
         private int m_PressedFrame = -1;
 
-        public InputAction(string name = null)
+        /// <summary>The name only labels the action in the project's code; nothing reads it.</summary>
+        public InputAction(string name)
         {
-            this.name = name;
         }
-
-        public string name { get; }
 
         public bool enabled { get; private set; }
 
         public event Action<CallbackContext> performed;
-
-        public event Action<CallbackContext> canceled;
 
         public void Enable()
         {
@@ -58,9 +54,9 @@ namespace UnityEngine.InputSystem
                 m_PressedFrame = Time.frameCount;
             }
             m_Pressed = pressed;
-            if (enabled)
+            if (enabled && pressed)
             {
-                (pressed ? performed : canceled)?.Invoke(new CallbackContext(this));
+                performed?.Invoke(new CallbackContext(this));
             }
         }
 

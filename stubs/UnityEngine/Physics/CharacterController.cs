@@ -1,37 +1,25 @@
-// Stand-in for the Unity engine's CharacterController: a box collider (radius, height, center) that
-// Move slides along solid boxes, stopping where it meets them; grounded when a move down is stopped.
+// Stand-in for the Unity engine's CharacterController: a box collider (radius, height) that Move
+// slides along solid boxes, stopping where it meets them; grounded when a move down is stopped.
 using System;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-
     public class CharacterController : Collider
     {
         [SerializeField] private float m_Height = 2f;
         [SerializeField] private float m_Radius = 0.5f;
-        [SerializeField] private Vector3 m_Center = Vector3.zero;
         [NonSerialized] private bool m_IsGrounded;
 
         public bool detectCollisions { get; set; } = true;
 
         public bool isGrounded => m_IsGrounded;
 
-        public Vector3 center
-        {
-            get { return m_Center; }
-            set { m_Center = value; }
-        }
-
-        internal override Vector3 LocalCenter => m_Center;
-
         internal override Vector3 LocalSize => new Vector3(m_Radius * 2f, m_Height, m_Radius * 2f);
 
         /// <summary>Moves axis by axis (y, x, z), each as far as the solid boxes in the way allow.</summary>
-        public CollisionFlags Move(Vector3 motion)
+        public void Move(Vector3 motion)
         {
-            var flags = CollisionFlags.None;
+            m_IsGrounded = false;
             var obstacles = Physics.LiveColliders().FindAll(c => !c.isTrigger && !c.transform.IsChildOf(transform) && Physics.CanTouch(this, c, false));
             foreach (int axis in new[] { 1, 0, 2 })
             {
@@ -52,15 +40,13 @@ namespace UnityEngine
                     if (gap * move >= -1e-4f && Math.Abs(gap) < Math.Abs(move))
                     {
                         move = gap * move < 0f ? 0f : gap;
-                        flags |= axis != 1 ? CollisionFlags.Sides : motion.y > 0f ? CollisionFlags.Above : CollisionFlags.Below;
+                        m_IsGrounded |= axis == 1 && motion.y < 0f;
                     }
                 }
                 Vector3 step = Vector3.zero;
                 step[axis] = move;
                 transform.position += step;
             }
-            m_IsGrounded = (flags & CollisionFlags.Below) != 0;
-            return flags;
         }
 
         /// <summary>Whether the boxes overlap on the two axes other than <paramref name="axis"/>.</summary>

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's colliders (Collider, BoxCollider, WheelCollider) and Bounds: every
-// collider is an axis-aligned box around its transform, sized by the transform's rotation and
-// lossyScale.
+// collider is an axis-aligned box around its transform, sized by the transform's rotation.
 using System;
 
 namespace UnityEngine
@@ -15,8 +14,6 @@ namespace UnityEngine
             this.center = center;
             extents = size * 0.5f;
         }
-
-        public Vector3 size => extents * 2f;
 
         public Vector3 min => center - extents;
 
@@ -41,22 +38,20 @@ namespace UnityEngine
 
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
 
-        /// <summary>The box in the collider's local space (centre, size).</summary>
-        internal virtual Vector3 LocalCenter => Vector3.zero;
-
+        /// <summary>The box's size in the collider's local space, centred on its transform.</summary>
         internal virtual Vector3 LocalSize => Vector3.one;
 
-        /// <summary>The world-space box: the rotated, scaled local box, made axis-aligned.</summary>
+        /// <summary>The world-space box: the rotated local box, made axis-aligned.</summary>
         public Bounds bounds
         {
             get
             {
                 Transform t = transform;
-                Vector3 half = Vector3.Scale(LocalSize, t.lossyScale) * 0.5f;
+                Vector3 half = LocalSize * 0.5f;
                 Quaternion r = t.rotation;
                 Vector3 ext = Abs(r * new Vector3(half.x, 0f, 0f)) + Abs(r * new Vector3(0f, half.y, 0f))
                     + Abs(r * new Vector3(0f, 0f, half.z));
-                return new Bounds(t.TransformPoint(LocalCenter), ext * 2f);
+                return new Bounds(t.position, ext * 2f);
             }
         }
 
@@ -68,22 +63,13 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        [SerializeField] private Vector3 m_Center = Vector3.zero;
         [SerializeField] private Vector3 m_Size = Vector3.one;
-
-        public Vector3 center
-        {
-            get { return m_Center; }
-            set { m_Center = value; }
-        }
 
         public Vector3 size
         {
             get { return m_Size; }
             set { m_Size = value; }
         }
-
-        internal override Vector3 LocalCenter => m_Center;
 
         internal override Vector3 LocalSize => m_Size;
     }

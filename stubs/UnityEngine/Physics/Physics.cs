@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public struct Ray
     {
@@ -24,11 +24,8 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public Vector3 normal;
         public float distance;
         internal Collider m_Collider;
-
-        public Collider collider => m_Collider;
 
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
 
@@ -43,8 +40,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider.attachedRigidbody;
 
         public Transform transform => rigidbody != null ? rigidbody.transform : collider.transform;
-
-        public GameObject gameObject => transform.gameObject;
     }
 
     public static class Physics
@@ -57,8 +52,6 @@ namespace UnityEngine
         private static HashSet<(Collider, Collider)> s_Collisions = new HashSet<(Collider, Collider)>();
 
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-
-        public static bool queriesHitTriggers = true;
 
         internal static void HostReset()
         {
@@ -167,11 +160,11 @@ namespace UnityEngine
         private static void Send(Collider to, Collider other, string message, bool collision)
         {
             object arg = collision ? new Collision { collider = other } : other;
-            to.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+            to.gameObject.SendMessage(message, arg);
             Rigidbody body = to.attachedRigidbody;
             if (body != null && body.gameObject != to.gameObject)
             {
-                body.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+                body.gameObject.SendMessage(message, arg);
             }
         }
 
@@ -226,8 +219,7 @@ namespace UnityEngine
 
         private static bool Hits(Collider c, int layerMask, QueryTriggerInteraction query)
         {
-            bool triggers = query == QueryTriggerInteraction.Collide || query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
-            return (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger);
+            return (layerMask & (1 << c.gameObject.layer)) != 0 && (query != QueryTriggerInteraction.Ignore || !c.isTrigger);
         }
 
         /// <summary>All boxes (grown by <paramref name="radius"/>) that the ray enters within
@@ -242,7 +234,6 @@ namespace UnityEngine
                 Bounds box = c.bounds;
                 box.extents += Vector3.one * radius;
                 float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
-                int enterAxis = 0;
                 bool miss = false;
                 for (int k = 0; k < 3 && !miss; k++)
                 {
@@ -252,22 +243,16 @@ namespace UnityEngine
                         continue;
                     }
                     float t1 = (box.min[k] - origin[k]) / dir[k], t2 = (box.max[k] - origin[k]) / dir[k];
-                    if (Math.Min(t1, t2) > enter)
-                    {
-                        enter = Math.Min(t1, t2);
-                        enterAxis = k;
-                    }
+                    enter = Math.Max(enter, Math.Min(t1, t2));
                     exit = Math.Min(exit, Math.Max(t1, t2));
                 }
                 if (miss || enter > exit || enter < 0f || enter > maxDistance)
                 {
                     continue;
                 }
-                Vector3 normal = Vector3.zero;
-                normal[enterAxis] = dir[enterAxis] > 0f ? -1f : 1f;
                 Bounds own = c.bounds;
                 Vector3 point = Vector3.Max(own.min, Vector3.Min(origin + dir * enter, own.max));
-                hits.Add(new RaycastHit { point = point, normal = normal, distance = enter, m_Collider = c });
+                hits.Add(new RaycastHit { point = point, distance = enter, m_Collider = c });
             }
             return hits;
         }

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration, Impulse }
 
     public class Rigidbody : Component
     {
@@ -54,7 +54,6 @@ namespace UnityEngine
                 case ForceMode.Force: m_Force += force; break;
                 case ForceMode.Acceleration: m_Force += force * m_Mass; break;
                 case ForceMode.Impulse: m_Velocity += force / m_Mass; break;
-                case ForceMode.VelocityChange: m_Velocity += force; break;
             }
             m_Sleeping = false;
         }
@@ -67,7 +66,6 @@ namespace UnityEngine
                 case ForceMode.Force: m_Torque += torque; break;
                 case ForceMode.Acceleration: m_Torque += torque * m_Mass; break;
                 case ForceMode.Impulse: m_AngularVelocity += torque / m_Mass; break;
-                case ForceMode.VelocityChange: m_AngularVelocity += torque; break;
             }
             m_Sleeping = false;
         }
@@ -82,7 +80,6 @@ namespace UnityEngine
         /// <summary>The inertia here is fixed (the mass), so there is nothing to recompute.</summary>
         public void ResetInertiaTensor()
         {
-            m_Torque = Vector3.zero;
         }
 
         /// <summary>Stops the body until a velocity or force is given to it.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's ParticleSystem, Sprite, Texture2D, GUILayout and Gizmos: particles
-// record that they play and their start lifetime, GUILayout.Label prints its text, Gizmos draw
-// nothing (they are editor only, so nothing is seen in play).
+// hold their start lifetime, GUILayout.Label prints its text, Gizmos draw nothing (they are editor
+// only, so nothing is seen in play).
 using System;
 
 namespace UnityEngine
@@ -9,13 +9,10 @@ namespace UnityEngine
     {
         [SerializeField] private float m_StartLifetime = 5f;
 
-        public bool isPlaying { get; private set; }
-
         public MainModule main => new MainModule { startLifetime = new MinMaxCurve { m_Constant = m_StartLifetime } };
 
         public void Play()
         {
-            isPlaying = true;
         }
 
         /// <summary>The system's main settings (the particles' start lifetime, in seconds).</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Renderer, MeshRenderer, SkinnedMeshRenderer and Material: whether
+// Stand-in for the Unity engine's Renderer, SkinnedMeshRenderer and Material: whether
 // the object is drawn and the colour it is drawn in (reading material gives the renderer its own
 // copy, as Unity does).
 using System;
@@ -33,12 +33,6 @@ namespace UnityEngine
             set { m_Enabled = value; }
         }
 
-        public Material sharedMaterial
-        {
-            get { return m_SharedMaterial ??= new Material(); }
-            set { m_SharedMaterial = value; m_OwnsMaterial = false; }
-        }
-
         /// <summary>The renderer's own material: a copy of the shared one made at the first read.</summary>
         public Material material
         {
@@ -46,16 +40,13 @@ namespace UnityEngine
             {
                 if (!m_OwnsMaterial)
                 {
-                    m_SharedMaterial = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+                    Material shared = m_SharedMaterial ?? new Material();
+                    m_SharedMaterial = new Material(shared) { name = shared.name + " (Instance)" };
                     m_OwnsMaterial = true;
                 }
                 return m_SharedMaterial;
             }
         }
-    }
-
-    public class MeshRenderer : Renderer
-    {
     }
 
     public class SkinnedMeshRenderer : Renderer

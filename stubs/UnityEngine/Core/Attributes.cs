@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's attributes (inspector markers, which carry no behaviour here;
-// RequireComponent is honoured by AddComponent), UnityEngine.Events and UnityEngine.Serialization.
+// RequireComponent is honoured by AddComponent) and UnityEngine.Events.
 using System;
 
 namespace UnityEngine
@@ -56,14 +56,6 @@ namespace UnityEngine
         {
             m_Types = requiredComponents;
         }
-    }
-}
-
-namespace UnityEngine.Serialization
-{
-    /// <summary>Unused; it only keeps the namespace that BoardSource.cs names until that using goes.</summary>
-    public sealed class FormerlySerializedAsAttribute : Attribute
-    {
     }
 }
 

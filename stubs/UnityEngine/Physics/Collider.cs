@@ -17,7 +17,8 @@ namespace UnityEngine
 
         public Vector3 min => center - extents;
 
-        public Vector3 max => center + extents;    }
+        public Vector3 max => center + extents;
+    }
 
     public class Collider : Component
     {

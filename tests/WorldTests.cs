@@ -207,13 +207,7 @@ namespace Tests
         [Fact]
         public void J25_OnGuiShowsTheObjectsNetworkStateForTheLocalClient()
         {
-            Host.Reset();
-            MissionsScene.BuildNetwork(null);
-            NetworkManager.Singleton.StartHost();
-            ulong client = NetworkManager.Singleton.ConnectClient();
-            var details = new GameObject("Details");
-            details.AddComponent<NetworkObject>().SpawnWithOwnership(client);
-            details.AddComponent<NetworkDetails>();
+            ulong client = WorldScene.BuildNetworkDetails(out _);
 
             string host = WmsLog.Capture(() => Host.RunFrames(1));
             NetworkManager.Singleton.SetLocalClient(client);

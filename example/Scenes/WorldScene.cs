@@ -178,19 +178,26 @@ namespace Example
         private static void RunNetworkDetails()
         {
             Console.WriteLine("== J25 network details ==");
-            Host.Reset();
-            MissionsScene.BuildNetwork(null);
-            NetworkManager.Singleton.StartHost();
-            ulong client = NetworkManager.Singleton.ConnectClient();
-            var details = new GameObject("Details");
-            details.AddComponent<NetworkObject>().SpawnWithOwnership(client);
-            details.AddComponent<NetworkDetails>();
+            ulong client = BuildNetworkDetails(out GameObject details);
             Console.WriteLine("-- on the host, object owned by client " + client + " --");
             Host.RunFrames(1);
             Console.WriteLine("-- shown as client " + client + " --");
             NetworkManager.Singleton.SetLocalClient(client);
             Host.RunFrames(1);
             details.SetActive(false);
+        }
+
+        /// <summary>A host with a second client, and an object with NetworkDetails owned by that client, whose id it returns.</summary>
+        public static ulong BuildNetworkDetails(out GameObject details)
+        {
+            Host.Reset();
+            MissionsScene.BuildNetwork(null);
+            NetworkManager.Singleton.StartHost();
+            ulong client = NetworkManager.Singleton.ConnectClient();
+            details = new GameObject("Details");
+            details.AddComponent<NetworkObject>().SpawnWithOwnership(client);
+            details.AddComponent<NetworkDetails>();
+            return client;
         }
 
         private static void RunJoystick()

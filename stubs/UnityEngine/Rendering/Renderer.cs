@@ -1,18 +1,12 @@
 // Stand-in for the Unity engine's Renderer, SkinnedMeshRenderer and Material: whether
-// the object is drawn and the colour it is drawn in (reading material gives the renderer its own
-// copy, as Unity does).
+// the object is drawn and the colour it is drawn in (each renderer has its own material, as reading
+// material gives it in Unity).
 using System;
 
 namespace UnityEngine
 {
     public class Material : Object
     {
-        public Material(Material source)
-        {
-            name = source.name;
-            color = source.color;
-        }
-
         internal Material()
         {
             name = "Default-Material";
@@ -24,8 +18,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         [SerializeField] private bool m_Enabled = true;
-        [SerializeField] private Material m_SharedMaterial;
-        [NonSerialized] private bool m_OwnsMaterial;
+        [NonSerialized] private Material m_Material;
 
         public bool enabled
         {
@@ -33,20 +26,8 @@ namespace UnityEngine
             set { m_Enabled = value; }
         }
 
-        /// <summary>The renderer's own material: a copy of the shared one made at the first read.</summary>
-        public Material material
-        {
-            get
-            {
-                if (!m_OwnsMaterial)
-                {
-                    Material shared = m_SharedMaterial ?? new Material();
-                    m_SharedMaterial = new Material(shared) { name = shared.name + " (Instance)" };
-                    m_OwnsMaterial = true;
-                }
-                return m_SharedMaterial;
-            }
-        }
+        /// <summary>The renderer's own material, made at the first read (a copy is not shared).</summary>
+        public Material material => m_Material ??= new Material();
     }
 
     public class SkinnedMeshRenderer : Renderer

@@ -65,6 +65,9 @@ public class MissionSpawner : NetworkBehaviour
                 int randomIndex = Random.Range(0, m_MissionPrefabs.Length);
                 var selectedMissionMapping = m_MissionPrefabs[randomIndex];
 
+                // A player holds one mission at a time: the one from an earlier entry goes first.
+                CleanupExistingMission(playerNetworkObject.OwnerClientId);
+
                 // Spawn the mission at this spawner's position
                 GameObject spawnedMission = Instantiate(selectedMissionMapping.MissionPrefab, transform.position, Quaternion.identity);
                 // The prefab must carry a NetworkObject; the result of GetComponent is not

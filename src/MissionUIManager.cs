@@ -86,6 +86,8 @@ public class MissionUIManager : MonoBehaviour
     // Called when the mission is completed.
     public void CompleteMission()
     {
+        // The next mission fades in and stops this fade-out, even while it is still waiting.
+        isMissionActive = false;
         if (fadeCoroutine != null)
             StopCoroutine(fadeCoroutine);
         fadeCoroutine = StartCoroutine(FadeOutAndHide());
@@ -145,8 +147,5 @@ public class MissionUIManager : MonoBehaviour
             yield return null;
         }
         SetAlpha(0f, 0f);
-        // Cleared only after the fade-out ends, so a mission starting while it fades finds the
-        // flag still true and does not fade back in.
-        isMissionActive = false;
     }
 }

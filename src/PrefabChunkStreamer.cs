@@ -180,6 +180,8 @@ public class PrefabChunkStreamer : MonoBehaviour
 
 	private void UpdateChunks()
 	{
+		// A server or host keeps the chunks it spawned active; only a client streams.
+		if (NetworkManager.Singleton != null && NetworkManager.Singleton.IsServer) return;
 		// Retries each tick because the player object may appear after this component is enabled.
 		if (_player == null) TryAssignLocalPlayer();
 		if (_player == null) return;

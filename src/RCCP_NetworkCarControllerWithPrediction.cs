@@ -56,15 +56,19 @@ public class RCCP_NetworkCarControllerWithPrediction : NetworkTransform, IRCCP_N
         
         // Get components
         m_NetworkController = GetComponentInChildren<IRCCP_NetworkCarController>();
+        m_Input = GetComponentInChildren<RCCP_Input>();
 
         rb = GetComponent<Rigidbody>();
     }
 
     private void Start()
     {
-        // Initialize network variables directly
-        serverPosition.Value = transform.position;
-        serverRotation.Value = transform.rotation;
+        // Initialize network variables directly; only the server may write them
+        if (IsServer)
+        {
+            serverPosition.Value = transform.position;
+            serverRotation.Value = transform.rotation;
+        }
     }
 
     private void Update()
@@ -235,9 +239,10 @@ public class RCCP_NetworkCarControllerWithPrediction : NetworkTransform, IRCCP_N
         // Validate movement before accepting
         if (ValidateMovement(state))
         {
-            // Update server state
+            // Update server state, and the server's car takes the accepted pose
             serverPosition.Value = state.Position;
             serverRotation.Value = state.Rotation;
+            transform.SetPositionAndRotation(state.Position, state.Rotation);
             
             // Broadcast to all clients
             BroadcastValidatedStateClientRpc(state.Position, state.Rotation);
@@ -262,7 +267,8 @@ public class RCCP_NetworkCarControllerWithPrediction : NetworkTransform, IRCCP_N
             TimeStamp = Time.time
         };
         m_NetworkController.ApplyInputs(state.Inputs);
-        Physics.Simulate(Time.fixedDeltaTime);
+        // Only this car is stepped, one physics step along its velocity.
+        transform.position += rb.linearVelocity * Time.fixedDeltaTime;
 
         float positionDelta = Vector3.Distance(transform.position, state.Position);
         float velocityDelta = Vector3.Distance(rb.linearVelocity, state.Velocity);
@@ -297,9 +303,12 @@ public class RCCP_NetworkCarControllerWithPrediction : NetworkTransform, IRCCP_N
             // Clear predicted states after correction
             predictedStates.Clear();
             
-            // Update server position immediately
-            serverPosition.Value = validatedPosition;
-            serverRotation.Value = validatedRotation;
+            // A host updates its server position immediately; a client's arrives with the variables
+            if (IsServer)
+            {
+                serverPosition.Value = validatedPosition;
+                serverRotation.Value = validatedRotation;
+            }
         }
     }
 
@@ -329,7 +338,11 @@ public class RCCP_NetworkCarControllerWithPrediction : NetworkTransform, IRCCP_N
     }
     public void ApplyInputs(RCCP_Inputs inputs)
     {
-        // This method should be empty as we handle inputs in the server RPC
+        // The owner's and the server's inputs drive the car in place of the local device's
+        if (m_Input != null)
+        {
+            m_Input.OverrideInputs(inputs);
+        }
     }
 
     public void BroadcastInputsToClients(RCCP_Inputs inputs)

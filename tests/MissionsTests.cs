@@ -81,6 +81,22 @@ namespace Tests
         }
 
         [Fact]
+        public void Trigger_EnteringAgainReplacesThePlayersMission()
+        {
+            Host.Reset();
+            var m = MissionsScene.Build();
+            MissionsScene.WalkTo(m.Player, Vector3.zero, 5f, () => MissionOf(m, 0) != null);
+            var first = MissionOf(m, 0);
+
+            MissionsScene.WalkTo(m.Player, new Vector3(0f, 0f, -8f), 5f, () => false);
+            MissionsScene.WalkTo(m.Player, Vector3.zero, 5f, () => MissionOf(m, 0) != first);
+            Host.RunFrames(1);
+
+            Assert.NotNull(MissionOf(m, 0));
+            Assert.True(first == null);
+        }
+
+        [Fact]
         public void Spawner_WithoutPrefabsLogsError()
         {
             Host.Reset();
@@ -157,6 +173,13 @@ namespace Tests
             m.Manager.StartMission(2);
             Host.RunFrames(1);
             Assert.Equal(m.Manager.availableMissions[1].missionName, m.Text.text);
+            Assert.Equal(1f, m.Text.color.a);
+
+            // A mission that starts while the last one waits to fade out stays shown.
+            m.Manager.CompleteMission();
+            Host.RunSeconds(3f);
+            m.Manager.StartMission(1);
+            Host.RunSeconds(12f);
             Assert.Equal(1f, m.Text.color.a);
         }
     }

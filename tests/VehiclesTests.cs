@@ -1,3 +1,4 @@
+using System.Reflection;
 using Example;
 using FenmeVio.UltraGameSystem.Addons.UltraSeatingController;
 using FenmeVio.UltraGameSystem.Character;
@@ -34,6 +35,8 @@ namespace Tests
             Seat driver = w.Car.GetSeats[0];
             var dashboard = new GameObject("Dashboard").AddComponent<AudioListener>();
             Host.SetField(driver, "m_Components", new Behaviour[] { dashboard });
+            var doors = new System.Collections.Generic.List<bool>();
+            w.Car.OpenCloseDoorEvent += doors.Add;
 
             VehiclesScene.Interact(p0);
 
@@ -50,6 +53,7 @@ namespace Tests
             Assert.False(w.Camera.gameObject.activeSelf);
             var animator = w.Car.GetComponent<Animator>();
             Assert.True(animator.GetBool("OpenCloseDoor") && animator.GetBool("IsOnLeftSide"));
+            Assert.True(Assert.Single(doors));
 
             VehiclesScene.Interact(p0);
 
@@ -175,8 +179,14 @@ namespace Tests
             VehiclesScene.Interact(VehiclesScene.Player(0));
             Inputs.throttleInput = 1f;
             ulong tick = w.Prediction.serverTick.Value;
+            var crate = new GameObject("Crate").AddComponent<Rigidbody>();
+            crate.useGravity = false;
+            crate.linearVelocity = Vector3.right;
 
             Host.RunFrames(30);
+
+            // Checking a state steps only the car: a body elsewhere keeps its own pace.
+            Assert.Equal(30 * Time.fixedDeltaTime, crate.transform.position.x, 4);
 
             Assert.True(w.Prediction.serverTick.Value - tick >= 17);
             Assert.Equal(w.Prediction.serverTick.Value, w.Prediction.lastProcessedTick);
@@ -199,6 +209,23 @@ namespace Tests
             // the owner is pulled back toward the server's pose between ticks.
             Assert.True(w.Prediction.needsHardCorrection);
             Assert.True(Vector3.Distance(start, w.Car.transform.position) < 0.95f * 70f * 6 * Time.fixedDeltaTime);
+        }
+
+        [Fact]
+        public void Prediction_OwnersInputsDriveTheServersCar()
+        {
+            Host.Reset();
+            var w = VehiclesScene.BuildWorld(true);
+            w.Network.StartServer();
+            Host.RunFrames(1);
+            w.Car.EnableDisableVehicle(true);
+            var send = typeof(RCCP_NetworkCarControllerWithPrediction).GetMethod("SendStateToServerRpc", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            // The owner's state, where the car stands, with the throttle down; the server's own device is idle.
+            send.Invoke(w.Prediction, new object[] { w.Car.transform.position, w.Car.transform.rotation, Vector3.zero, Vector3.zero, 1f, 0f, 0f, 0f, 0f, 0f, 1ul, 0f });
+            Host.RunFrames(10);
+
+            Assert.True(w.Rcc.speed > 5f);
         }
 
         [Fact]
@@ -298,8 +325,8 @@ namespace Tests
             Assert.Equal(10f, w.HelicopterController.CoPilotWeaponPitch);
             Assert.Equal(60f, gun.localEulerAngles.y, 3);
             var indicator = Host.GetField<RectTransform>(w.Hud, "m_CoPilotWeaponIndicator");
-            Assert.Equal(180f, indicator.anchoredPosition.x, 3);
-            Assert.Equal(80f * 10f / 30f, indicator.anchoredPosition.y, 3);
+            Assert.Equal(90f, indicator.anchoredPosition.x, 3);
+            Assert.Equal(40f * 10f / 30f, indicator.anchoredPosition.y, 3);
             Assert.Equal(Color.red, indicator.GetComponent<Image>().color);
         }
 

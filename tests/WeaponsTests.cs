@@ -2,6 +2,7 @@ using Example;
 using FenmeVio.Shared.Signalling;
 using FenmeVio.UltraGameSystem.Addons.GameModes.Master;
 using FenmeVio.UltraGameSystem.Character;
+using FenmeVio.UltraGameSystem.Inventory.Items.Weapons;
 using FenmeVio.UltraGameSystem.Objects;
 using Unity.Netcode;
 using UnityEngine;
@@ -204,6 +205,30 @@ namespace Tests
         }
 
         [Fact]
+        public void SemiAutomaticFiresOncePerPull()
+        {
+            Host.Reset();
+            var rig = Equipped(1);
+            Host.SetField(rig.Rifle, "m_FireMode", ShooterBase.Firemode.SemiAutomatic);
+
+            Assert.Equal(1, Fire(rig, 47));
+            Assert.Equal(1, Fire(rig, 47));
+        }
+
+        [Fact]
+        public void DelayedHitscanHitsAfterItsDelay()
+        {
+            Host.Reset();
+            var rig = Equipped(1);
+            Host.SetField(rig.Rifle, "m_HitscanFireDelay", 0.1f);
+
+            WeaponsScene.Tap(rig.Input.Player.Attack);
+            Assert.Equal(1000f, rig.Target.Value);
+            Host.RunSeconds(0.2f);
+            Assert.Equal(990f, rig.Target.Value);
+        }
+
+        [Fact]
         public void BurstFiresItsCountPerPullAndWaitsTheUseRate()
         {
             Host.Reset();
@@ -218,6 +243,13 @@ namespace Tests
             WeaponsScene.Tap(rig.Input.Player.Attack);
             Host.RunSeconds(0.2f);
             Assert.Equal(9, WeaponsScene.Clip(rig.Pistol));
+
+            // A clip shorter than the burst fires what it holds.
+            Host.SetField(rig.Pistol, "m_RemainingClipAmmo", 2);
+            Host.RunSeconds(0.5f);
+            WeaponsScene.Tap(rig.Input.Player.Attack);
+            Host.RunSeconds(0.2f);
+            Assert.Equal(0, WeaponsScene.Clip(rig.Pistol));
         }
 
         // J9

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Example;
+using FenmeVio.Shared.Signalling;
 using FenmeVio.UltraGameSystem.Character;
 using FenmeVio.UltraSeatingController;
 using FenmeVio.UltraSeatingController.Objects;
@@ -47,6 +48,10 @@ namespace Tests
                 var spawned = streamer.transform.Cast<Transform>().Select(t => t.GetComponent<NetworkObject>()).Where(n => n.IsSpawned).ToList();
                 Assert.Equal(4, spawned.Count);
                 Assert.Equal(4, spawned.Select(n => n.NetworkObjectId).Distinct().Count());
+                var player = new GameObject("Player");
+                player.transform.position = new Vector3(1000f, 0f, 1000f);
+                SignalDispatcher.DispatchSignal("CharacterAttached", player);
+                Host.RunSeconds(0.6f);
                 Assert.All(spawned, n => Assert.True(n.gameObject.activeSelf));
             }
         }

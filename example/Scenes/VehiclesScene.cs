@@ -233,6 +233,7 @@ namespace Example
             }
             if (prediction)
             {
+                car.AddComponent<RCCP_Input>();
                 w.Prediction = car.AddComponent<RCCP_NetworkCarControllerWithPrediction>();
             }
             car.SetActive(true);

@@ -1,6 +1,6 @@
 // Stand-in for Unity Netcode for GameObjects' NetworkBehaviour, NetworkVariable<T> and the RPC
 // attributes. One process: the network state is read from the NetworkManager and the nearest
-// NetworkObject; an RPC method call simply runs its body here.
+// NetworkObject; an RPC method call simply runs its body here, sent by the local client.
 using System;
 using UnityEngine;
 
@@ -94,5 +94,21 @@ namespace Unity.Netcode
     [AttributeUsage(AttributeTargets.Method)]
     public class ClientRpcAttribute : Attribute
     {
+    }
+
+    /// <summary>An RPC's receive side. One process: the sender is the client this process acts as.</summary>
+    public struct ServerRpcParams
+    {
+        public RpcReceiveParams Receive;
+    }
+
+    public struct RpcParams
+    {
+        public RpcReceiveParams Receive;
+    }
+
+    public struct RpcReceiveParams
+    {
+        public ulong SenderClientId => NetworkManager.Singleton != null ? NetworkManager.Singleton.LocalClientId : 0;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the car-physics asset's RCCP_CarController and RCCP_WheelCollider: a car driven
 // through its Rigidbody. While it can be controlled by the player (canControl, engine running, no
-// external control) the device's inputs from RCCP_InputManager accelerate it along its forward
-// axis and steer it; speed is the forward speed in km/h.
+// external control) the device's inputs from RCCP_InputManager, or those its RCCP_Input was handed,
+// accelerate it along its forward axis and steer it; speed is the forward speed in km/h.
 using UnityEngine;
 
 public class RCCP_CarController : MonoBehaviour
@@ -38,7 +38,7 @@ public class RCCP_CarController : MonoBehaviour
         {
             return;
         }
-        RCCP_Inputs inputs = RCCP_Singleton<RCCP_InputManager>.Instance.GetInputs();
+        RCCP_Inputs inputs = TryGetComponent(out RCCP_Input input) && input.overriddenInputs != null ? input.overriddenInputs : RCCP_Singleton<RCCP_InputManager>.Instance.GetInputs();
         float dt = Time.fixedDeltaTime;
         float forward = Vector3.Dot(Rigid.linearVelocity, transform.forward) + (inputs.throttleInput - inputs.brakeInput) * m_Acceleration * dt;
         transform.rotation = transform.rotation * Quaternion.Euler(0f, inputs.steerInput * m_SteerRate * dt * Mathf.Clamp(forward, -1f, 1f), 0f);

@@ -1,7 +1,7 @@
 // Stand-in for the car-physics asset's scene-wide singletons: RCCP_Singleton<T> (the scene's
 // instance, created when there is none), RCCP_SceneManager (where the player's vehicle registers),
-// RCCP_InputManager (the device: the host sets `inputs`), RCCP_Inputs, and the marker components
-// RCCP_Input and RCCP_AI that the game only looks for.
+// RCCP_InputManager (the device: the host sets `inputs`), RCCP_Inputs, a car's RCCP_Input (which
+// code may override), and the marker component RCCP_AI that the game only looks for.
 using UnityEngine;
 
 public class RCCP_Singleton<T> : MonoBehaviour where T : MonoBehaviour
@@ -59,8 +59,15 @@ public class RCCP_Inputs
     public float nosInput;
 }
 
+/// <summary>A car's input: the device's, until code overrides them.</summary>
 public class RCCP_Input : MonoBehaviour
 {
+    internal RCCP_Inputs overriddenInputs;
+
+    public void OverrideInputs(RCCP_Inputs inputs)
+    {
+        overriddenInputs = inputs;
+    }
 }
 
 public class RCCP_AI : MonoBehaviour

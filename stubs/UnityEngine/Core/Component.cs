@@ -91,11 +91,10 @@ public class MonoBehaviour : Behaviour
 
     public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine, null);
 
-    public Coroutine StartCoroutine(string methodName, object value = null)
+    public Coroutine StartCoroutine(string methodName)
     {
         MethodInfo method = Host.FindMethod(GetType(), methodName);
-        object[] args = method.GetParameters().Length == 0 ? null : new[] { value };
-        return Host.StartCoroutine(this, (IEnumerator)method.Invoke(this, args), methodName);
+        return Host.StartCoroutine(this, (IEnumerator)method.Invoke(this, null), methodName);
     }
 
     public void StopCoroutine(Coroutine routine) => Host.StopCoroutines(this, c => c == routine);

@@ -16,6 +16,7 @@ namespace FenmeVio.UltraGameSystem.Character
         private Vector2 inputVector = Vector2.zero;
 
         private InputAction moveAction;     // New Input System action
+        private InputSystem_Actions actions;
 
         private void Start()
         {
@@ -23,9 +24,14 @@ namespace FenmeVio.UltraGameSystem.Character
             joystickStartPosition = background.anchoredPosition;
     
             // Create the input actions and take the Move action from them
-            var actions = new InputSystem_Actions();
+            actions = new InputSystem_Actions();
             actions.Enable();
             moveAction = actions.Player.Move;
+        }
+
+        private void OnDestroy()
+        {
+            actions?.Disable();
         }
 
         // This is triggered when the player drags the joystick handle
@@ -49,10 +55,10 @@ namespace FenmeVio.UltraGameSystem.Character
             UpdateMoveAction(Vector2.zero);
         }
 
-        // Disables the Move action and subscribes a handler to its performed event
+        // Disables the Move action and subscribes a handler to its performed event, once
         private void UpdateMoveAction(Vector2 joystickInput)
         {
-            if (moveAction != null)
+            if (moveAction != null && moveAction.enabled)
             {
                 moveAction.Disable();
                 moveAction.performed += ctx =>

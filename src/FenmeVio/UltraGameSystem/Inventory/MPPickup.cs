@@ -58,10 +58,10 @@ namespace FenmeVio.UltraGameSystem.Inventory
         }
 
         /// <summary>
-        /// Runs on every client but not the server; the server hides or destroys its copy in
-        /// Pickup() instead.
+        /// Runs on the server and every client; the server hides or destroys its copy in
+        /// Pickup(), a client hides its copy until the server despawns it.
         /// </summary>
-        [Rpc(SendTo.NotServer)]
+        [Rpc(SendTo.Everyone)]
         private void PickupClientRpc(ulong clientId)
         {
             // Skips the RPC when networking has already shut down, so the object is not destroyed
@@ -95,11 +95,7 @@ namespace FenmeVio.UltraGameSystem.Inventory
                 }
             }
 
-            if (m_DestroyOnPickup)
-            {
-                Destroy(gameObject);
-            }
-            else if (m_DisableOnPickup)
+            if (!IsServer && (m_DestroyOnPickup || m_DisableOnPickup))
             {
                 GameObject.SetActive(false);
             }

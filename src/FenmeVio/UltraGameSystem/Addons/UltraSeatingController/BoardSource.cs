@@ -325,6 +325,9 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
                 m_AutoFocus = m_VehicleCamera.TPSAutoFocus;
                 m_VehicleCamera.TPSAutoFocus = false;
             }
+            // The server raises the door event where it opens the door, every other peer when the door RPC reaches it.
+            m_ServerInvokesOpenCloseDoorEvent = IsServer;
+            m_ClientInvokesOpenCloseDoorEvent = !IsServer;
             NetworkManager.OnClientConnectedCallback += NetworkManager_OnClientConnectedCallback;
         }
 
@@ -500,7 +503,8 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
 
         private void OnDisable()
         {
-
+            if (m_Health != null)
+                SignalDispatcher.UnregisterSignal<GameObject>(m_RemoteControlledObject != null ? m_RemoteControlledObject : m_GameObject, "Die", EjectPlayers);
         }
 
         private void ValidateAttackColliders()
@@ -628,8 +632,12 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
             }
         }
         [Rpc(SendTo.Server, RequireOwnership = false)]
-        private void OnSetOwnershipServerRpc(ulong clientId)
+        private void OnSetOwnershipServerRpc(ulong clientId, RpcParams rpcParams = default)
         {
+            // A client takes the vehicle only for itself and releases it only while it owns it.
+            if (rpcParams.Receive.SenderClientId != (clientId == ulong.MaxValue ? OwnerClientId : clientId))
+                return;
+
             ChangeOwnerInternal(clientId);
         }
         public void OnPlayerDeathInsideVehicle(Vector3 pos, Vector3 force, GameObject attacker)
@@ -780,6 +788,12 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
         }
         [Rpc(SendTo.Server)]
         private void ReceiveTeamOwnerServerRpc(int teamNumber)
+        {
+            SetTeamOwner(teamNumber, false);
+            ReceiveTeamOwnerClientRpc(teamNumber);
+        }
+        [Rpc(SendTo.NotServer)]
+        private void ReceiveTeamOwnerClientRpc(int teamNumber)
         {
             SetTeamOwner(teamNumber, false);
         }

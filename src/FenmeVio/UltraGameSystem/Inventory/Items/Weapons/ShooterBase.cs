@@ -171,6 +171,7 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
         private float m_LastUseTime;
         private float m_NextAllowedUseTime;
         private bool m_IsFiring;
+        private bool m_AwaitTriggerRelease;
 
         protected bool m_HasClientToServerTransforms;
         public bool IsFiring { get => m_IsFiring; set => m_IsFiring = value; }
@@ -649,7 +650,8 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
                 return;
             }
 
-            if (m_IsFiring) {
+            m_AwaitTriggerRelease &= m_IsFiring;
+            if (m_IsFiring && !m_AwaitTriggerRelease) {
                 m_LastUseTime = Time.time;
             }
             if (Time.time < m_LastUseTime + m_StopUseAbilityDelay && m_CharacterLocomotion != null) {
@@ -706,7 +708,8 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
             if (m_FireMode == Firemode.Burst) {
                 for (int i = 0; i < m_BurstCount; ++i)
                 {
-                    if (m_RemainingClipAmmo <= 0) {
+                    // The delayed shots have not fired yet, so the clip must hold each one.
+                    if (m_RemainingClipAmmo <= i * m_FireCount) {
                         break;
                     }
 
@@ -714,6 +717,11 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
                 }
             } else {
                 Fire();
+                // Semi-automatic and single fire take one shot for each pull of the trigger.
+                if (m_FireMode != Firemode.FullyAutomatic) {
+                    m_LastUseTime = float.NegativeInfinity;
+                    m_AwaitTriggerRelease = true;
+                }
             }
         }
 
@@ -732,7 +740,7 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
                 }
                 else if (m_HitscanFireDelay > 0f)
                 {
-                    StartCoroutine(nameof(HitscanFireDelayed), m_HitscanFireDelay);
+                    StartCoroutine(nameof(HitscanFireDelayed));
                 }
                 else
                 {
@@ -780,10 +788,11 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
         /// <param name="clientID">The owner of the fire.</param>
         /// <param name="remainingAmmo">The object RemainingAmmo value.</param>
         /// <param name="remainingClipAmmo">The remaining ammo in the clip.</param>
+        /// <param name="serverRpcParams">Who sent the fire; only the weapon's wielder may.</param>
         [ServerRpc(RequireOwnership = false)]
-        private void HitscanFireServerRpc(float strength, Vector3 firePoint, Vector3 fireDirection, ulong clientID, int remainingAmmo, int remainingClipAmmo)
+        private void HitscanFireServerRpc(float strength, Vector3 firePoint, Vector3 fireDirection, ulong clientID, int remainingAmmo, int remainingClipAmmo, ServerRpcParams serverRpcParams = default)
         {
-            if (!NetworkManager || !NetworkManager.IsListening)
+            if (!NetworkManager || !NetworkManager.IsListening || serverRpcParams.Receive.SenderClientId != m_OwnerClientID || clientID != m_OwnerClientID)
             {
                 return;
             }
@@ -917,9 +926,9 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
         }
 
         [ServerRpc(RequireOwnership = false)]
-        private void ProjectileFireServerRpc(float strength, Vector3 firePoint, Vector3 fireDirection, ulong clientID, int remainingAmmo, int remainingClipAmmo)
+        private void ProjectileFireServerRpc(float strength, Vector3 firePoint, Vector3 fireDirection, ulong clientID, int remainingAmmo, int remainingClipAmmo, ServerRpcParams serverRpcParams = default)
         {
-            if (!NetworkManager || !NetworkManager.IsListening)
+            if (!NetworkManager || !NetworkManager.IsListening || serverRpcParams.Receive.SenderClientId != m_OwnerClientID || clientID != m_OwnerClientID)
             {
                 return;
             }
@@ -946,7 +955,7 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
             firePoint = m_FireLocation.position;
             var rotation = Quaternion.LookRotation(fireDirection);
             var inheritFireDistance = false;
-            var velocityChange = (m_FireLocation.forward * m_ProjectileFireVelocityMagnitude)
+            var velocityChange = (fireDirection.normalized * m_ProjectileFireVelocityMagnitude)
                                     + (m_AddObjectVelocityToProjectile && m_RootRigidbody ? m_RootRigidbody.linearVelocity : Vector3.zero);
 
             if (!m_SpawnedProjectile) {
@@ -954,14 +963,14 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
                 // If the fire point is within the safety distance from any collider - move it forward.
                 if (m_ProjectileSafetyDistance > 0)
                 {
-                    if (Physics.SphereCast(firePoint, m_ProjectileSafetyRadius, fireDirection, out RaycastHit hit, m_ProjectileSafetyDistance, ~gameObject.layer, QueryTriggerInteraction.Ignore))
+                    if (Physics.SphereCast(firePoint, m_ProjectileSafetyRadius, fireDirection, out RaycastHit hit, m_ProjectileSafetyDistance, ~(1 << gameObject.layer), QueryTriggerInteraction.Ignore))
                     {
                         if (hit.transform.root == transform.root)
                         {
                             firePoint += fireDirection * m_ProjectileSafetyDistance;
                         }
                     }
-                    else if (Physics.CheckSphere(firePoint, m_ProjectileSafetyRadius, ~gameObject.layer, QueryTriggerInteraction.Ignore))
+                    else if (Physics.CheckSphere(firePoint, m_ProjectileSafetyRadius, ~(1 << gameObject.layer), QueryTriggerInteraction.Ignore))
                     {
                         firePoint += fireDirection * m_ProjectileSafetyDistance;
                     }
@@ -1092,6 +1101,7 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
                         longestStartDuration = startDuration;
                     }
                 }
+                Destroy(smoke, longestStartDuration);
             }
         }
     }

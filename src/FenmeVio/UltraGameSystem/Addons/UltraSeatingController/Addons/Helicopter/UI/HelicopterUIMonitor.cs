@@ -268,13 +268,13 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController.Addons.Helicopt
             
             if(m_CoPilotWeaponIndicator)
             {
-                // The travel is the container size minus the indicator size, so at the yaw or
-                // pitch limit the indicator's edge meets the container's edge. The z of the
-                // Vector3 is dropped when it is assigned to anchoredPosition.
+                // The travel from the centre is half of the container size minus the indicator
+                // size, so at the yaw or pitch limit the indicator's edge meets the container's
+                // edge. The z of the Vector3 is dropped when it is assigned to anchoredPosition.
                 m_CoPilotWeaponIndicator.anchoredPosition =
-                    new Vector3((m_CoPilotWeaponIndicatorContainer.rect.width - m_CoPilotWeaponIndicator.rect.width) * m_HelicopterController.CoPilotWeaponYaw / m_HelicopterController.CoPilotWeaponYawLimit,
+                    new Vector3((m_CoPilotWeaponIndicatorContainer.rect.width - m_CoPilotWeaponIndicator.rect.width) / 2.0f * m_HelicopterController.CoPilotWeaponYaw / m_HelicopterController.CoPilotWeaponYawLimit,
                                 m_HelicopterController.CoPilotWeaponIndicatorOffset.y + 
-                                (m_CoPilotWeaponIndicatorContainer.rect.height - m_CoPilotWeaponIndicator.rect.height) * m_HelicopterController.CoPilotWeaponPitch / m_HelicopterController.CoPilotWeaponPitchLimit, 0);
+                                (m_CoPilotWeaponIndicatorContainer.rect.height - m_CoPilotWeaponIndicator.rect.height) / 2.0f * m_HelicopterController.CoPilotWeaponPitch / m_HelicopterController.CoPilotWeaponPitchLimit, 0);
 
                 if (m_CoPilotWeaponIndicatorImage)
                 {

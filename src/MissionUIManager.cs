@@ -10,10 +10,10 @@ public class MissionUIManager : MonoBehaviour
     [SerializeField] private TMP_Text missionStatusText;
     [SerializeField] private Image backgroundImage;
     /// <summary>
-    /// Both fades use fadeInDuration; fadeOutDuration is only the wait before the fade-out begins.
+    /// Both fades take fadeDuration; fadeOutDelay is the wait before the fade-out begins.
     /// </summary>
-    private float fadeInDuration = 1.0f;
-    private float fadeOutDuration = 10.0f;
+    private float fadeDuration = 1.0f;
+    private float fadeOutDelay = 10.0f;
 
     private Coroutine fadeCoroutine;
     private bool isMissionActive = false;
@@ -115,15 +115,15 @@ public class MissionUIManager : MonoBehaviour
         }
     }
 
-    // Fades in both text and background over fadeInDuration seconds.
+    // Fades in both text and background over fadeDuration seconds.
     private IEnumerator FadeIn()
     {
         float elapsed = 0f;
-        while (elapsed < fadeInDuration)
+        while (elapsed < fadeDuration)
         {
             elapsed += Time.deltaTime;
             // t can pass 1 on the last frame; Mathf.Lerp clamps it, so alpha stops at the target.
-            float t = elapsed / fadeInDuration;
+            float t = elapsed / fadeDuration;
             float textAlpha = Mathf.Lerp(0f, 1f, t);
             float imageAlpha = Mathf.Lerp(0f, 0.3529412f, t);
             SetAlpha(textAlpha, imageAlpha);
@@ -131,16 +131,16 @@ public class MissionUIManager : MonoBehaviour
         }
     }
 
-    // Waits fadeOutDuration seconds, then fades out over fadeInDuration seconds before hiding.
+    // Waits fadeOutDelay seconds, then fades out over fadeDuration seconds before hiding.
     private IEnumerator FadeOutAndHide()
     {
-        yield return new WaitForSeconds(fadeOutDuration);
+        yield return new WaitForSeconds(fadeOutDelay);
 
         float elapsed = 0f;
-        while (elapsed < fadeInDuration)
+        while (elapsed < fadeDuration)
         {
             elapsed += Time.deltaTime;
-            float t = elapsed / fadeInDuration;
+            float t = elapsed / fadeDuration;
             float textAlpha = Mathf.Lerp(1f, 0f, t);
             float imageAlpha = Mathf.Lerp(0.3529412f, 0f, t);
             SetAlpha(textAlpha, imageAlpha);

@@ -15,7 +15,7 @@ namespace FenmeVio.UltraSeatingController.Objects
         private Rigidbody[] m_ResetObjects;
         private Health m_Health;
         private Vector3[] m_Positions;
-        private Quaternion[] m_Quarternions;
+        private Quaternion[] m_Rotations;
 
         private void Awake()
         {
@@ -32,11 +32,11 @@ namespace FenmeVio.UltraSeatingController.Objects
                 // ResetRigids indexes these arrays in step with m_ResetObjects, so they must keep
                 // the same length and order.
                 m_Positions = new Vector3[m_ResetObjects.Length];
-                m_Quarternions = new Quaternion[m_ResetObjects.Length];
+                m_Rotations = new Quaternion[m_ResetObjects.Length];
                 for (var i = 0; i < m_ResetObjects.Length; ++i)
                 {
                     m_Positions[i] = m_ResetObjects[i].transform.localPosition;
-                    m_Quarternions[i] = m_ResetObjects[i].transform.localRotation;
+                    m_Rotations[i] = m_ResetObjects[i].transform.localRotation;
                 }
             }
         }
@@ -61,7 +61,7 @@ namespace FenmeVio.UltraSeatingController.Objects
                 for (var i = 0; i < m_ResetObjects.Length; ++i)
                 {
                     m_ResetObjects[i].transform.localPosition = m_Positions[i];
-                    m_ResetObjects[i].transform.localRotation = m_Quarternions[i];
+                    m_ResetObjects[i].transform.localRotation = m_Rotations[i];
                     m_ResetObjects[i].linearVelocity = Vector3.zero;
                     m_ResetObjects[i].angularVelocity = Vector3.zero;
                     // Sleep keeps each restored body still until something disturbs it.

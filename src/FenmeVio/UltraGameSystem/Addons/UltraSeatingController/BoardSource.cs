@@ -1042,13 +1042,13 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
         {
             if (IsServer)
             {
-                if (character.TryGetComponent<NetworkObject>(out var characternetworkObject))
-                    EnableDisableIKClientRpc(enable, characternetworkObject.NetworkObjectId);
+                if (character.TryGetComponent<NetworkObject>(out var characterNetworkObject))
+                    EnableDisableIKClientRpc(enable, characterNetworkObject.NetworkObjectId);
             }
             else
             {
-                if (character.TryGetComponent<NetworkObject>(out var characternetworkObject))
-                    TransmitEnableDisableIKServerRpc(characternetworkObject.NetworkObjectId, enable);
+                if (character.TryGetComponent<NetworkObject>(out var characterNetworkObject))
+                    TransmitEnableDisableIKServerRpc(characterNetworkObject.NetworkObjectId, enable);
             }
         }
         private void EnableDisableIKInternal(ulong clientNetworkObjectID, bool enable)
@@ -1062,15 +1062,15 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
             }
         }
         [Rpc(SendTo.Server, RequireOwnership = false)]
-        public void TransmitEnableDisableIKServerRpc(ulong clientID, bool enable)
+        public void TransmitEnableDisableIKServerRpc(ulong clientNetworkObjectID, bool enable)
         {
-            EnableDisableIKInternal(clientID, enable);
-            EnableDisableIKClientRpc(enable, clientID);
+            EnableDisableIKInternal(clientNetworkObjectID, enable);
+            EnableDisableIKClientRpc(enable, clientNetworkObjectID);
         }
         [Rpc(SendTo.Everyone)]
-        private void EnableDisableIKClientRpc(bool enable, ulong clientID)
+        private void EnableDisableIKClientRpc(bool enable, ulong clientNetworkObjectID)
         {
-            EnableDisableIKInternal(clientID, enable);
+            EnableDisableIKInternal(clientNetworkObjectID, enable);
         }
 
         public void TryRemovePlayerFromList(ulong clientID)

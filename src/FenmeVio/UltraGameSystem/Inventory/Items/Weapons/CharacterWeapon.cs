@@ -292,14 +292,14 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
         private void MoveInVerticalArc()
         {
             // Euler angles come back in the range 0 to 360, so 350 is turned into -10 before
-            // clamping. The value stays in degrees despite the "Radians" name.
+            // clamping.
             float gunPitch = m_CharacterLocomotion.Camera.transform.localEulerAngles.x;
             if (gunPitch > 180) { gunPitch -= 360; }
-            float gunPitchClampedRadians = Mathf.Clamp(gunPitch, -m_MaxAimPitchAngle, m_MaxAimPitchAngle);
+            float gunPitchClamped = Mathf.Clamp(gunPitch, -m_MaxAimPitchAngle, m_MaxAimPitchAngle);
 
             // Gun y and z position based on vertical circle and gun pitch
-            float gunY = Mathf.Sin(Mathf.Deg2Rad * (gunPitchClampedRadians)) * -m_AimArcRadius;
-            float gunZ = Mathf.Cos(Mathf.Deg2Rad * gunPitchClampedRadians) * m_AimArcRadius;
+            float gunY = Mathf.Sin(Mathf.Deg2Rad * gunPitchClamped) * -m_AimArcRadius;
+            float gunZ = Mathf.Cos(Mathf.Deg2Rad * gunPitchClamped) * m_AimArcRadius;
             Vector3 gunPosition = m_OriginalGunPosition + new Vector3(0, gunY, gunZ);
 
             // Move the gun accordingly

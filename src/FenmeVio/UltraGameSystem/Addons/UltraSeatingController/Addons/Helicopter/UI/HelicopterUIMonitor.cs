@@ -144,7 +144,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController.Addons.Helicopt
         private Image[] m_WarningImageChildren = null;
         private Image m_CoPilotWeaponIndicatorImage = null;
         private Color m_OriginalCoPilotWeaponIndicatorColor;
-        private float t = 0f;
+        private float m_WarningFlashTime = 0f;
 
         public int ID { get { return m_ID; } set { m_ID = value; } }
 
@@ -220,7 +220,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController.Addons.Helicopt
 
             // The clock for the warning flash. It advances only while a controller is assigned and
             // is never reset.
-            t += Time.deltaTime;
+            m_WarningFlashTime += Time.deltaTime;
 
             // Both pivots get the same roll rotation. The pitch ladder then slides inside its
             // pivot, so pitch and roll combine.
@@ -377,7 +377,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController.Addons.Helicopt
                         // period depends only on that alpha. A maximum of 1 gives a 2 second
                         // cycle. m_WarningFlashSpeed only sets the cross fade duration, for
                         // example 3 * 1/60 = 0.05 s at 60 fps.
-                        float alpha = Mathf.PingPong(t, m_MaxWarningFlashAlpha);
+                        float alpha = Mathf.PingPong(m_WarningFlashTime, m_MaxWarningFlashAlpha);
                         float speed = Time.deltaTime * m_WarningFlashSpeed;
 
                         if (m_FadeWarningChildren)

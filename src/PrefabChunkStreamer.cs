@@ -45,7 +45,7 @@ public class PrefabChunkStreamer : MonoBehaviour
 				if (chunk.prefab == null || _active.ContainsKey(chunk.coord))
 					continue;
 
-				GameObject inst = Instantiate(chunk.prefab, base.transform);
+				GameObject inst = Instantiate(chunk.prefab, transform);
 				inst.name = $"Chunk_{chunk.coord.x}_{chunk.coord.y}";
 				inst.SetActive(true);
 
@@ -75,7 +75,7 @@ public class PrefabChunkStreamer : MonoBehaviour
 				// never load.
 				for (int i = 0; i < poolSizePerChunk; i++)
 				{
-					GameObject inst = Instantiate(chunk.prefab, base.transform);
+					GameObject inst = Instantiate(chunk.prefab, transform);
 					inst.name = $"Chunk_{chunk.coord.x}_{chunk.coord.y}";
 					inst.SetActive(false);
 					queue.Enqueue(inst);
@@ -92,7 +92,7 @@ public class PrefabChunkStreamer : MonoBehaviour
 				if (chunk.prefab == null || _active.ContainsKey(chunk.coord))
 					continue;
 
-				GameObject inst = Instantiate(chunk.prefab, base.transform);
+				GameObject inst = Instantiate(chunk.prefab, transform);
 				inst.name = $"Chunk_{chunk.coord.x}_{chunk.coord.y}";
 				inst.SetActive(true);
 

@@ -294,7 +294,7 @@ public class RCCP_NetworkCarControllerWithPrediction : NetworkTransform, IRCCP_N
             transform.position = Vector3.Lerp(transform.position, validatedPosition, reconciliationSpeed * Time.deltaTime);
             transform.rotation = Quaternion.Slerp(transform.rotation, validatedRotation, reconciliationSpeed * Time.deltaTime);
         }
-        else if (forceCorrection == true)
+        else if (forceCorrection)
         {
             // Owner needs hard correction
             needsHardCorrection = true;

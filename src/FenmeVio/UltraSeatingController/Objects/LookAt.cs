@@ -18,8 +18,7 @@ namespace FenmeVio.UltraSeatingController.Objects
         {
             // Both positions are local, so each is measured in its own parent's space. m_Target
             // must be assigned before the first Update.
-            var lookAtRot = Quaternion.LookRotation(m_Transform.localPosition - m_Target.localPosition + m_Offset);
-            m_Transform.localRotation = lookAtRot;
+            m_Transform.localRotation = Quaternion.LookRotation(m_Transform.localPosition - m_Target.localPosition + m_Offset);
         }
     }
 }

@@ -252,7 +252,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
                 seatIndex = 0;
             }
             //Checking for 'ulong MaxValue' because uLong cannot be negative!
-            return !(m_Seats[seatIndex].ClientID == ulong.MaxValue);
+            return m_Seats[seatIndex].ClientID != ulong.MaxValue;
         }
 
         private void Awake()
@@ -318,7 +318,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
             foreach (var collider in wheelColliders)
                 collider.enabled = false;
 
-            base.Invoke(nameof(Fix), 0.01f);
+            Invoke(nameof(Fix), 0.01f);
 
             if (m_VehicleCamera != null)
             {
@@ -338,9 +338,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
             //will auto reset so after one frame later it increases mass slightly and then reenables the WC colliders ta add the correct physics back to vehicle
             if (m_RigidBody)
             {
-                var weight = m_RigidBody.mass;
-                weight += 0.1f;
-                m_RigidBody.mass = weight;
+                m_RigidBody.mass += 0.1f;
             }
 
             var wheelColliders = GetComponentsInChildren<WheelCollider>(true);
@@ -1023,9 +1021,8 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
         }
         private void AddPlayerToListInternal(ulong clientId)
         {
-            var list = m_NetworkedPlayersInVehicle;
-            if (!list.Contains(clientId))
-                list.Add(clientId);
+            if (!m_NetworkedPlayersInVehicle.Contains(clientId))
+                m_NetworkedPlayersInVehicle.Add(clientId);
         }
         [Rpc(SendTo.Server, RequireOwnership = false)]
         private void TransmitAddPlayerToListServerRpc(ulong clientId)

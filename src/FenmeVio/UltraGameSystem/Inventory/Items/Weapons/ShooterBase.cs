@@ -979,7 +979,7 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
                 inheritFireDistance = true;
             } else {
                 // The projectile has already been spawned. Move it towards the look direction here.
-                if (m_FireInLookSourceDirection && Physics.Linecast(m_CameraController.transform.position, m_SpawnedProjectile.transform.position, out RaycastHit hit, (int)m_ImpactLayers, QueryTriggerInteraction.Ignore)){
+                if (m_FireInLookSourceDirection && Physics.Linecast(m_CameraController.transform.position, m_SpawnedProjectile.transform.position, out RaycastHit hit, m_ImpactLayers, QueryTriggerInteraction.Ignore)){
                     
                     bool hasHit = true;
                     if (hit.transform.root == transform.root)
@@ -1059,11 +1059,8 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
             }
 
             // Play any audio.
-            int index = -1;
             if (m_UseAudioClips != null && m_UseAudioClips.Length > 0) {
-                var min = 0;
-                var max = m_UseAudioClips.Length;
-                index = UnityEngine.Random.Range(min, max);
+                var index = Random.Range(0, m_UseAudioClips.Length);
                 m_AudioSource.clip = m_UseAudioClips[index];
                 m_AudioSource.Play();
             }
@@ -1088,8 +1085,7 @@ namespace FenmeVio.UltraGameSystem.Inventory.Items.Weapons
         /// </summary>
         private void SpawnSmoke()
         {
-            var smokeLocation = m_SmokeLocation;
-            var smoke = Instantiate(m_Smoke, smokeLocation.position, smokeLocation.rotation);
+            var smoke = Instantiate(m_Smoke, m_SmokeLocation.position, m_SmokeLocation.rotation);
             if (smoke != null) {
                 var smokeSystems = smoke.GetComponentsInChildren<ParticleSystem>();
                 var longestStartDuration = 0f;

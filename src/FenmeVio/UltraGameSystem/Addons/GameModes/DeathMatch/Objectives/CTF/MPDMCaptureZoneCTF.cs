@@ -49,7 +49,7 @@ namespace FenmeVio.UltraGameSystem.Addons.GameModes.DeathMatch.Objectives.CTF
             // other master also removes it.
             if (MPMaster.Instance as MPDMMaster != null)
             {
-                if ((MPMaster.Instance as MPDMMaster).CurrentGameType != GameType.CTF)
+                if (MPMaster.Instance.CurrentGameType != GameType.CTF)
                 {
                     // Destroy takes effect at the end of the frame, so the return is what stops
                     // the colour setup from running.

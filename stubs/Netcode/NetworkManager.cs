@@ -23,6 +23,8 @@ namespace Unity.Netcode
     {
         public static NetworkManager Singleton { get; private set; }
 
+        public const ulong ServerClientId = 0;
+
         public NetworkConfig NetworkConfig = new NetworkConfig();
 
         public bool IsServer { get; private set; }

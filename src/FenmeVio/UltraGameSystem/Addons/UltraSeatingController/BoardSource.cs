@@ -609,7 +609,7 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
                 if (!m_AllowReleaseOwnershipOnExit)
                     return;
 
-                if (NetworkObject.OwnerClientId == 0)
+                if (NetworkObject.OwnerClientId == NetworkManager.ServerClientId)
                     return;
 
                 NetworkObject.RemoveOwnership();

@@ -79,8 +79,7 @@ namespace FenmeVio.UltraGameSystem.Inventory
                     AudioSource.PlayClipAtPoint(m_PickupAudioClip, transform.position);
                 }
 
-                // This is never set to true in the shown code, so the remove-or-hide steps below
-                // always run.
+                // Nothing sets this to true, so the remove-or-hide steps below always run.
                 if (m_DestroyLocalOnly)
                 {
                     if (m_DestroyOnPickup)

@@ -25,7 +25,7 @@ namespace FenmeVio.UltraGameSystem.Inventory
         public bool IsReloadable { get => m_IsReloadable; }
 
         /// <summary>
-        /// Only stored here; code outside these files decides what happens when the bank runs out.
+        /// Only stored here; the code using the bank decides what happens when it runs out.
         /// </summary>
         [SerializeField]
         private bool m_RemoveWhenDepleted;

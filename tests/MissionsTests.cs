@@ -43,7 +43,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J16_WalkInGetsMissionShownThenDeliveryCompletesAndHidesIt()
+        public void WalkInGetsMissionShownThenDeliveryCompletesAndHidesIt()
         {
             Host.Reset();
             var m = MissionsScene.Build();

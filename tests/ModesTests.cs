@@ -18,7 +18,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J1_KillAddsToKillerAndItsTeam()
+        public void KillAddsToKillerAndItsTeam()
         {
             Host.Reset();
             var dm = ModesScene.BuildDeathmatch(300f, 10f);
@@ -99,7 +99,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_CtfZoneTakesTeamColourWithItsAlpha()
+        public void CtfZoneTakesTeamColourWithItsAlpha()
         {
             Host.Reset();
             ModesScene.BuildMaster(GameType.CTF, 300f, 10f);
@@ -144,7 +144,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_TableRoundTripsEverySupportedType()
+        public void TableRoundTripsEverySupportedType()
         {
             Host.Reset();
             var table = ModesScene.BuildTable(new Hashtable { { "inner", 7 }, { (byte)1, "x" } });

@@ -15,7 +15,7 @@ namespace Tests
             PickupsScene.SpawnPlayer("Player", new Vector3(0f, 1f, 0f), health, 0, weapons);
 
         [Fact]
-        public void J4_WalkingIntoHealthPickupHealsAndRemovesIt()
+        public void WalkingIntoHealthPickupHealsAndRemovesIt()
         {
             Host.Reset();
             PickupsScene.BuildWorld();
@@ -37,7 +37,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_WeaponPickupsEquipAndKeysSwitch()
+        public void WeaponPickupsEquipAndKeysSwitch()
         {
             Host.Reset();
             PickupsScene.BuildWorld();
@@ -69,7 +69,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J20_ItemDefinitions()
+        public void ItemDefinitions()
         {
             Host.Reset();
             var apple = ScriptableObject.CreateInstance<ItemType>();

@@ -8,7 +8,7 @@ namespace Tests
     public class ShopTests
     {
         [Fact]
-        public void J19_SignInFetchesWeaponsAndAPurchaseBecomesOwned()
+        public void SignInFetchesWeaponsAndAPurchaseBecomesOwned()
         {
             Host.Reset();
             var shop = ShopScene.Build();
@@ -99,7 +99,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J27_CharacterResponseParses()
+        public void CharacterResponseParses()
         {
             Host.Reset();
             var response = JsonConvert.DeserializeObject<CharacterResponseData>(ShopScene.CharacterJson);

@@ -28,7 +28,7 @@ namespace Tests
         private static RCCP_Inputs Inputs => RCCP_Singleton<RCCP_InputManager>.Instance.inputs;
 
         [Fact]
-        public void J11_InteractNearCarSeatsDriverAndInteractAgainLeaves()
+        public void InteractNearCarSeatsDriverAndInteractAgainLeaves()
         {
             var w = Session(2);
             Board p0 = VehiclesScene.Player(0);
@@ -82,7 +82,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_FrontCollidersOnAboveThresholdAndOffBelow()
+        public void FrontCollidersOnAboveThresholdAndOffBelow()
         {
             var w = Session(1);
             VehiclesScene.Interact(VehiclesScene.Player(0));
@@ -100,7 +100,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_DeathEjectsAndKillsOccupantsSpawnsWreckWithVelocityAndDisablesCar()
+        public void DeathEjectsAndKillsOccupantsSpawnsWreckWithVelocityAndDisablesCar()
         {
             var w = Session(2);
             Board p0 = VehiclesScene.Player(0), p1 = VehiclesScene.Player(1);
@@ -173,7 +173,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_OwnerStateGoesToServerEachTickAndIsAccepted()
+        public void OwnerStateGoesToServerEachTickAndIsAccepted()
         {
             var w = Session(1, true);
             VehiclesScene.Interact(VehiclesScene.Player(0));
@@ -247,7 +247,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J15_PilotSeatShowsHudThatFollowsFlightAndHidesOnLeave()
+        public void PilotSeatShowsHudThatFollowsFlightAndHidesOnLeave()
         {
             var w = Session(1);
             Board p0 = VehiclesScene.Player(0);

@@ -40,7 +40,6 @@ namespace Tests
             return fired;
         }
 
-        // J6
         [Fact]
         public void HitscanShotThroughTheShooterDamagesTheTarget()
         {
@@ -77,7 +76,6 @@ namespace Tests
             Assert.False(rig.Rifle.MuzzleFlash.gameObject.activeSelf);
         }
 
-        // J7
         [Fact]
         public void ProjectileIsSpawnedOwnedByTheShooterFliesAndDamages()
         {
@@ -129,7 +127,6 @@ namespace Tests
             Assert.True(rocket == null);
         }
 
-        // J8
         [Fact]
         public void ReloadRefillsTheClipWhileTheAnimatorReloadsWithoutIK()
         {
@@ -252,7 +249,6 @@ namespace Tests
             Assert.Equal(0, WeaponsScene.Clip(rig.Pistol));
         }
 
-        // J9
         [Fact]
         public void EquippingHidesTheHolsteredCopyAndHolsteringShowsIt()
         {
@@ -315,7 +311,6 @@ namespace Tests
             Assert.Equal(0.433f, offset.z, 2);
         }
 
-        // J10
         [Theory]
         [InlineData(MoveStyle.ThirdPersonAdventure, -0.8f, 0.3f, false, 0.8f, 0f)]
         [InlineData(MoveStyle.ThirdPersonAdventure, 0.2f, -0.6f, false, 0.6f, 0f)]

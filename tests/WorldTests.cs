@@ -21,7 +21,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_ClientLoadsChunksNearThePlayerAndUnloadsFarOnes()
+        public void ClientLoadsChunksNearThePlayerAndUnloadsFarOnes()
         {
             Host.Reset();
             var player = WorldScene.StartWithPlayers(false);
@@ -33,7 +33,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_ServerAndHostSpawnEveryChunkOnce()
+        public void ServerAndHostSpawnEveryChunkOnce()
         {
             foreach (bool host in new[] { false, true })
             {
@@ -75,7 +75,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J18_ServerFollowsAPlayerFromBehindAndAbove()
+        public void ServerFollowsAPlayerFromBehindAndAbove()
         {
             Host.Reset();
             WorldScene.StartWithPlayers(true);
@@ -122,7 +122,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_LookAtTurnsAlongTheLocalOffsetFromItsTarget()
+        public void LookAtTurnsAlongTheLocalOffsetFromItsTarget()
         {
             Host.Reset();
             var rig = new GameObject("Rig").transform;
@@ -140,7 +140,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J22_ReEnableStripsAddedActiveChildrenAndFadesDecals()
+        public void ReEnableStripsAddedActiveChildrenAndFadesDecals()
         {
             Host.Reset();
             var wreck = new GameObject("Wreck");
@@ -167,7 +167,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J23_DestroyedAfterDelayUnlessDisabledWhichResetsRigidbodies()
+        public void DestroyedAfterDelayUnlessDisabledWhichResetsRigidbodies()
         {
             Host.Reset();
             var timed = WorldScene.BuildTimedDestroy("A", 1f);
@@ -192,7 +192,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J24_HideAndShowSkipEmptyEntriesAndNeedAnInstance()
+        public void HideAndShowSkipEmptyEntriesAndNeedAnInstance()
         {
             Host.Reset();
             var crosshair = new GameObject("Crosshair");
@@ -210,7 +210,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J25_OnGuiShowsTheObjectsNetworkStateForTheLocalClient()
+        public void OnGuiShowsTheObjectsNetworkStateForTheLocalClient()
         {
             ulong client = WorldScene.BuildNetworkDetails(out _);
 
@@ -227,7 +227,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J26_DragMovesHandleWithinRangeAndReleaseRecentres()
+        public void DragMovesHandleWithinRangeAndReleaseRecentres()
         {
             Host.Reset();
             var background = new GameObject("Background", typeof(RectTransform)).GetComponent<RectTransform>();

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 namespace Example
 {
     /// <summary>
-    /// Missions (J16): a player walks into the mission spawner's trigger, gets a random package
+    /// Missions: a player walks into the mission spawner's trigger, gets a random package
     /// mission shown by the mission UI, and delivers it.
     /// </summary>
     public static class MissionsScene
@@ -32,7 +32,7 @@ namespace Example
 
         public static void Run()
         {
-            Console.WriteLine("== J16 missions ==");
+            Console.WriteLine("== missions ==");
             Host.Reset();
             var m = Build();
             Host.RunFrames(1);

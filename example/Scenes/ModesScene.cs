@@ -16,8 +16,7 @@ using UnityEngine.UI;
 namespace Example
 {
     /// <summary>
-    /// Game modes: deathmatch scoring and its scoreboard (J1), CTF capture zones (J2), the network
-    /// table (J3).
+    /// Game modes: deathmatch scoring and its scoreboard, CTF capture zones, the network table.
     /// </summary>
     public static class ModesScene
     {
@@ -44,7 +43,7 @@ namespace Example
 
         private static void RunDeathmatch()
         {
-            Console.WriteLine("== J1 deathmatch scoring ==");
+            Console.WriteLine("== deathmatch scoring ==");
             var dm = BuildDeathmatch(3f, 1f);
             Console.WriteLine("teams: " + string.Join(", ", dm.TeamManager.Teams.Select(t => t.Name + " (" + t.GetType().Name + ")")));
             Console.WriteLine("host player on " + dm.HostPlayer.Team.Name + ", client " + dm.ClientId + " on " + dm.ClientPlayer.Team.Name);
@@ -72,7 +71,7 @@ namespace Example
 
         private static void RunCaptureZones()
         {
-            Console.WriteLine("== J2 CTF capture zones ==");
+            Console.WriteLine("== CTF capture zones ==");
             var cases = new (string label, GameType? type, bool renderer)[]
             {
                 ("CTF master", GameType.CTF, true),
@@ -98,7 +97,7 @@ namespace Example
 
         private static void RunTable()
         {
-            Console.WriteLine("== J3 network table ==");
+            Console.WriteLine("== network table ==");
             var nested = new Hashtable { { "inner", 7 } };
             var table = BuildTable(nested);
             table.Add((byte)3, "byte key");

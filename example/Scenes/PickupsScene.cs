@@ -11,7 +11,7 @@ using UnityEngine;
 namespace Example
 {
     /// <summary>
-    /// Health pickups, weapon pickups with switching, and item definitions (J4, J5, J20).
+    /// Health pickups, weapon pickups with switching, and item definitions.
     /// </summary>
     public static class PickupsScene
     {
@@ -155,7 +155,7 @@ namespace Example
 
         private static void RunHealthPickups()
         {
-            Console.WriteLine("== J4 health pickups ==");
+            Console.WriteLine("== health pickups ==");
             var manager = BuildWorld();
             var clip = AudioClip.Create("pickup", 44100 * 600, 1, 44100, false);
             var player = SpawnPlayer("Player 1", new Vector3(0f, 1f, 0f), 40f, 0);
@@ -200,7 +200,7 @@ namespace Example
         private static void RunWeaponPickups()
         {
             Console.WriteLine();
-            Console.WriteLine("== J5 weapon pickups and switching ==");
+            Console.WriteLine("== weapon pickups and switching ==");
             BuildWorld();
             var player = SpawnPlayer("Player 1", new Vector3(0f, 1f, 0f), 100f, 0, ("Rifle", 0, 2, 2), ("Pistol", 1, 1, 1));
             var inventory = player.GetComponent<CharacterInventory>();
@@ -239,7 +239,7 @@ namespace Example
         private static void RunItemDefinitions()
         {
             Console.WriteLine();
-            Console.WriteLine("== J20 item definitions ==");
+            Console.WriteLine("== item definitions ==");
             Host.Reset();
             var apple = ScriptableObject.CreateInstance<ItemType>();
             apple.DisplayName = "Apple";

@@ -9,7 +9,7 @@ using WeaponsServer;
 namespace Example
 {
     /// <summary>
-    /// Shop: the weapon shop against the weapons server (J19) and a character response (J27).
+    /// Shop: the weapon shop against the weapons server and a character response.
     /// </summary>
     public static class ShopScene
     {
@@ -29,7 +29,7 @@ namespace Example
 
         public static void Run()
         {
-            Console.WriteLine("== J19 weapon shop ==");
+            Console.WriteLine("== weapon shop ==");
             Host.Reset();
             var shop = Build();
             try
@@ -63,7 +63,7 @@ namespace Example
                 shop.Server.Stop();
             }
 
-            Console.WriteLine("== J27 character response ==");
+            Console.WriteLine("== character response ==");
             Console.WriteLine(CharacterJson);
             var response = JsonConvert.DeserializeObject<CharacterResponseData>(CharacterJson);
             Console.WriteLine("success " + response.success + ", message '" + response.message + "', character "

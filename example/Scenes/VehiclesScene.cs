@@ -13,7 +13,7 @@ using UnityEngine.UI;
 namespace Example
 {
     /// <summary>
-    /// Vehicles (J11 to J15): a car with two seats, attack colliders, a wreck prefab and health; a
+    /// Vehicles: a car with two seats, attack colliders, a wreck prefab and health; a
     /// helicopter with its HUD; players that board them with the interact input.
     /// </summary>
     public static class VehiclesScene
@@ -49,7 +49,7 @@ namespace Example
             Host.RunFrames(2);
             Say("HUD active after the local character attached: " + w.Hud.gameObject.activeSelf);
 
-            Say("\n== J11 boarding");
+            Say("\n== boarding");
             Interact(p0);
             Say("P0 interacts 6 m away: " + Seats(w.Car));
             Walk(p0, new Vector3(-2.5f, 1f, 0.3f));
@@ -72,7 +72,7 @@ namespace Example
             Interact(p0);
             Report(w, w.Car, p0, "boards");
 
-            Say("\n== J12 attack colliders while P0 drives forward, brakes into reverse, and stops");
+            Say("\n== attack colliders while P0 drives forward, brakes into reverse, and stops");
             RCCP_Inputs inputs = RCCP_Singleton<RCCP_InputManager>.Instance.inputs;
             inputs.throttleInput = 1f;
             Watch(w, 25);
@@ -87,7 +87,7 @@ namespace Example
             Interact(p0);
             Report(w, w.Car, p0, "leaves");
 
-            Say("\n== J15 helicopter HUD");
+            Say("\n== helicopter HUD");
             Walk(p0, new Vector3(-10f, 1f, 2f));
             Interact(p0);
             Report(w, w.Helicopter, p0, "boards");
@@ -108,7 +108,7 @@ namespace Example
             Report(w, w.Helicopter, p0, "leaves");
             Say("HUD active after leaving: " + w.Hud.gameObject.activeSelf);
 
-            Say("\n== J13 car destroyed with P1 driving and P2 aboard");
+            Say("\n== car destroyed with P1 driving and P2 aboard");
             Interact(p1);
             Interact(p2);
             Say("aboard: " + Seats(w.Car));
@@ -127,10 +127,10 @@ namespace Example
             RunPrediction();
         }
 
-        /// <summary>J14 in a fresh session: the owner drives a car with prediction; then a client-only view.</summary>
+        /// <summary>Car prediction in a fresh session: the owner drives a car with prediction; then a client-only view.</summary>
         private static void RunPrediction()
         {
-            Say("\n== J14 car prediction: P0 owns and drives the car on the host");
+            Say("\n== car prediction: P0 owns and drives the car on the host");
             Host.Reset();
             World w = BuildWorld(true);
             w.Network.StartHost();
@@ -150,7 +150,7 @@ namespace Example
             inputs.brakeInput = 0f;
             Prediction(w, 2, 5, "coasting");
 
-            Say("\n== J14 a client-only process: the server owns the car; its pose arrives in serverPosition/serverRotation");
+            Say("\n== a client-only process: the server owns the car; its pose arrives in serverPosition/serverRotation");
             Host.Reset();
             w = BuildWorld(true);
             w.Network.StartClient();

@@ -15,7 +15,7 @@ using MoveStyle = FenmeVio.UltraGameSystem.Character.ICharacterLocomotion.Moveme
 namespace Example
 {
     /// <summary>
-    /// J6 to J10: the local player fires a hitscan rifle, a burst pistol and a rocket launcher at a
+    /// The local player fires a hitscan rifle, a burst pistol and a rocket launcher at a
     /// target, reloads, aims, holsters, and drives its animator.
     /// </summary>
     public static class WeaponsScene
@@ -160,7 +160,7 @@ namespace Example
             return $"clip {Clip(weapon)}, reserve {weapon.RemainingAmmo}";
         }
 
-        /// <summary>Prints the locomotion parameters J10 drives.</summary>
+        /// <summary>Prints the locomotion parameters the character animator drives.</summary>
         private static void LocomotionParameters(Animator animator)
         {
             Console.WriteLine($"  animator {animator.name}: Forward={animator.GetFloat("Forward"):0.##}, Strafe={animator.GetFloat("Strafe"):0.##}, " +
@@ -215,18 +215,18 @@ namespace Example
             var input = rig.Input.Player;
             Console.WriteLine($"Player spawned for client {rig.Player.GetComponent<NetworkObject>().OwnerClientId}; target health {rig.Target.Value}");
 
-            Console.WriteLine($"-- J9 holster: holstered rifle shown {rig.RifleHolster.activeSelf}; key 1 equips the rifle");
+            Console.WriteLine($"-- holster: holstered rifle shown {rig.RifleHolster.activeSelf}; key 1 equips the rifle");
             Tap(input.Item[1]);
             Console.WriteLine($"  equipped {rig.Inventory.GetEquippedWeapon().WeaponName}, holstered rifle shown {rig.RifleHolster.activeSelf}");
 
-            Console.WriteLine($"-- J6 hitscan: fire held 0.5 s (use rate 0.1 s, damage 10), {Ammo(rig.Rifle)}");
+            Console.WriteLine($"-- hitscan: fire held 0.5 s (use rate 0.1 s, damage 10), {Ammo(rig.Rifle)}");
             Hold(rig, input.Attack, rig.Rifle, 0.5f);
-            Console.WriteLine("-- J6 burst: key 2 equips the pistol (burst of 3, damage 5), one pull");
+            Console.WriteLine("-- burst: key 2 equips the pistol (burst of 3, damage 5), one pull");
             Tap(input.Item[2]);
             Hold(rig, input.Attack, rig.Pistol, 0.02f, 0.5f);
             Console.WriteLine($"  the shooter's own health {rig.Player.GetComponent<Health>().Value}: each ray passed through it (\"Hit self\")");
 
-            Console.WriteLine("-- J7 projectile: key 3 equips the launcher, one pull");
+            Console.WriteLine("-- projectile: key 3 equips the launcher, one pull");
             Tap(input.Item[3]);
             Tap(input.Attack);
             var rocket = UnityEngine.Object.FindFirstObjectByType<Projectile>();
@@ -238,25 +238,25 @@ namespace Example
                 Console.WriteLine($"  t={Time.time:0.00} " + (rocket != null ? $"rocket at {rocket.transform.position}" : $"rocket hit and despawned; target health {rig.Target.Value}"));
             }
 
-            Console.WriteLine("-- J8 reload: the launcher reloads from infinite ammo");
+            Console.WriteLine("-- reload: the launcher reloads from infinite ammo");
             Tap(input.Reload);
             Console.WriteLine($"  {Ammo(rig.Launcher)}");
             Host.RunSeconds(1.6f);
             Tap(input.Item[1]);
-            Console.WriteLine($"-- J8 reload: key 1, reload key with the rifle at {Ammo(rig.Rifle)}");
+            Console.WriteLine($"-- reload: key 1, reload key with the rifle at {Ammo(rig.Rifle)}");
             Hold(rig, input.Reload, rig.Rifle, 0.02f, 0.6f);
             Console.WriteLine("  fire held until the reserve is gone: auto reload, then a partial one");
             Hold(rig, input.Attack, rig.Rifle, 4f);
             Tap(input.Reload);
             Console.WriteLine($"  reload key with no reserve: {Ammo(rig.Rifle)}, IsReloading {rig.Animator.GetBool("IsReloading")}");
 
-            Console.WriteLine("-- J9 aim");
+            Console.WriteLine("-- aim");
             var rest = Host.GetField<Quaternion>(rig.Rifle, "m_OriginalGunRotation");
             input.Aim.Press();
             Look(rig, 30f, "looking up 30", rest);
             Look(rig, -30f, "level", rest);
             input.Aim.Release();
-            Console.WriteLine("-- J9 vertical arc: key 3, looking up 30, the launcher moves on its arc");
+            Console.WriteLine("-- vertical arc: key 3, looking up 30, the launcher moves on its arc");
             Tap(input.Item[3]);
             Console.WriteLine($"  launcher local position {rig.Launcher.transform.localPosition}");
             input.Look.SetValue(new Vector2(0f, 30f));
@@ -265,27 +265,27 @@ namespace Example
             Host.RunSeconds(1f);
             Console.WriteLine($"  t={Time.time:0.00} launcher local position {rig.Launcher.transform.localPosition} (rest + (0, sin 30, cos 30) * 0.5)");
             Tap(input.Item[0]);
-            Console.WriteLine($"-- J9 holster: key 0, equipped {rig.Inventory.GetEquippedWeapon()?.WeaponName ?? "nothing"}, holstered rifle shown {rig.RifleHolster.activeSelf}");
+            Console.WriteLine($"-- holster: key 0, equipped {rig.Inventory.GetEquippedWeapon()?.WeaponName ?? "nothing"}, holstered rifle shown {rig.RifleHolster.activeSelf}");
 
-            Console.WriteLine("-- J10 adventure style: move (-0.8, 0.3), then with sprint");
+            Console.WriteLine("-- adventure style: move (-0.8, 0.3), then with sprint");
             input.Move.SetValue(new Vector2(-0.8f, 0.3f));
             Host.RunFrames(2);
             LocomotionParameters(rig.Animator);
             input.Sprint.Press();
             Host.RunFrames(2);
             LocomotionParameters(rig.Animator);
-            Console.WriteLine("-- J10 tank control, sprinting: raw input");
+            Console.WriteLine("-- tank control, sprinting: raw input");
             Set(rig.Locomotion, ("m_MovementStyle", MoveStyle.ThirdPersonTankControl));
             Host.RunFrames(2);
             LocomotionParameters(rig.Animator);
-            Console.WriteLine("-- J10 combat style, sprinting: move (0.5, -0.6)");
+            Console.WriteLine("-- combat style, sprinting: move (0.5, -0.6)");
             Set(rig.Locomotion, ("m_MovementStyle", MoveStyle.ThirdPersonCombat));
             input.Move.SetValue(new Vector2(0.5f, -0.6f));
             Host.RunFrames(2);
             LocomotionParameters(rig.Animator);
             input.Sprint.Release();
 
-            Console.WriteLine("-- J10 blocked input: the round ends (MPMaster freezes play), then resumes");
+            Console.WriteLine("-- blocked input: the round ends (MPMaster freezes play), then resumes");
             var master = new GameObject("MPMaster").AddComponent<MPMaster>();
             Set(master, ("m_RoundTime", 0.1f), ("m_PauseTime", 0.2f));
             foreach (float seconds in new[] { 0.16f, 0.2f })
@@ -296,7 +296,7 @@ namespace Example
             }
             UnityEngine.Object.Destroy(master.gameObject);
 
-            Console.WriteLine("-- J10 ability change, then a humanoid and a non-humanoid model");
+            Console.WriteLine("-- ability change, then a humanoid and a non-humanoid model");
             rig.Player.GetComponent<CharacterAnimator>().UpdateAbilityAnimatorParameters(4, 2);
             Console.WriteLine($"  animator {rig.Animator.name}: AbilityChange={rig.Animator.GetBool("AbilityChange")}, " +
                 $"AbilityIndex={rig.Animator.GetInteger("AbilityIndex")}, AbilityIntData={rig.Animator.GetInteger("AbilityIntData")}");

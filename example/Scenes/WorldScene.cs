@@ -11,8 +11,8 @@ using UnityEngine;
 namespace Example
 {
     /// <summary>
-    /// World: chunk streaming (J17), spectator camera (J18), LookAt (J21), ObjectCleaner (J22),
-    /// TimedDestroy (J23), HUD hider (J24), network details (J25), on-screen joystick (J26).
+    /// World: chunk streaming, spectator camera, LookAt, ObjectCleaner, TimedDestroy, HUD hider,
+    /// network details, on-screen joystick.
     /// </summary>
     public static class WorldScene
     {
@@ -30,7 +30,7 @@ namespace Example
 
         private static void RunChunks()
         {
-            Console.WriteLine("== J17 chunk streaming: client ==");
+            Console.WriteLine("== chunk streaming: client ==");
             Host.Reset();
             var player = StartWithPlayers(false);
             var streamer = BuildStreamer(3);
@@ -51,7 +51,7 @@ namespace Example
 
             foreach (bool host in new[] { false, true })
             {
-                Console.WriteLine("== J17 chunk streaming: " + (host ? "host" : "dedicated server") + " ==");
+                Console.WriteLine("== chunk streaming: " + (host ? "host" : "dedicated server") + " ==");
                 Host.Reset();
                 MissionsScene.BuildNetwork(null);
                 if (host)
@@ -68,7 +68,7 @@ namespace Example
 
         private static void RunSpectator()
         {
-            Console.WriteLine("== J18 spectator camera: server ==");
+            Console.WriteLine("== spectator camera: server ==");
             Host.Reset();
             var spectator = BuildSpectator(4f, 1f);
             StartWithPlayers(true);
@@ -96,7 +96,7 @@ namespace Example
                 last = target;
             }
 
-            Console.WriteLine("== J18 spectator camera: client ==");
+            Console.WriteLine("== spectator camera: client ==");
             Host.Reset();
             spectator = BuildSpectator(4f, 1f);
             StartWithPlayers(false);
@@ -105,7 +105,7 @@ namespace Example
 
         private static void RunLookAt()
         {
-            Console.WriteLine("== J21 LookAt ==");
+            Console.WriteLine("== LookAt ==");
             Host.Reset();
             var rig = new GameObject("Rig").transform;
             var target = new GameObject("Target").transform;
@@ -122,7 +122,7 @@ namespace Example
 
         private static void RunObjectCleaner()
         {
-            Console.WriteLine("== J22 ObjectCleaner ==");
+            Console.WriteLine("== ObjectCleaner ==");
             Host.Reset();
             var wreck = new GameObject("Wreck");
             new GameObject("Body").transform.SetParent(wreck.transform);
@@ -141,7 +141,7 @@ namespace Example
 
         private static void RunTimedDestroy()
         {
-            Console.WriteLine("== J23 TimedDestroy ==");
+            Console.WriteLine("== TimedDestroy ==");
             Host.Reset();
             var timed = BuildTimedDestroy("Wreck A", 1f);
             var cancelled = BuildTimedDestroy("Wreck B", 1f);
@@ -160,7 +160,7 @@ namespace Example
 
         private static void RunHudHider()
         {
-            Console.WriteLine("== J24 HUD hider ==");
+            Console.WriteLine("== HUD hider ==");
             Host.Reset();
             var crosshair = new GameObject("Crosshair");
             var minimap = new GameObject("Minimap");
@@ -177,7 +177,7 @@ namespace Example
 
         private static void RunNetworkDetails()
         {
-            Console.WriteLine("== J25 network details ==");
+            Console.WriteLine("== network details ==");
             ulong client = BuildNetworkDetails(out GameObject details);
             Console.WriteLine("-- on the host, object owned by client " + client + " --");
             Host.RunFrames(1);
@@ -202,7 +202,7 @@ namespace Example
 
         private static void RunJoystick()
         {
-            Console.WriteLine("== J26 on-screen joystick ==");
+            Console.WriteLine("== on-screen joystick ==");
             Host.Reset();
             var background = new GameObject("Background", typeof(RectTransform)).GetComponent<RectTransform>();
             background.anchoredPosition = new Vector2(150f, 150f);

@@ -77,13 +77,13 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
 
         private static int s_OpenCloseDoorBool = Animator.StringToHash("IsOnLeftSide");
         private static int s_OpenCloseDoorParameter = Animator.StringToHash("OpenCloseDoor");
-        private static bool m_AutoFocus = true;
+        private static bool s_AutoFocus = true;
 
         //Use reactive callbacks to respond to vehicle enter/exit events rather than hard-coding stuff in!
         public event UnityAction<bool> OpenCloseDoorEvent; //bool isOnLeft, passes true if its the left door
         private RCCP_CarController m_RCC;
-        private static RCCP_Camera m_VehicleCamera;
-        private static CharacterController.Camera.CameraController m_CameraController;
+        private static RCCP_Camera s_VehicleCamera;
+        private static CharacterController.Camera.CameraController s_CameraController;
         public event UnityAction<ulong> SetOwnerEvent;
         public event UnityAction<SeatChangeData> SetSeatEvent;
         public event UnityAction<GameObject, bool, bool> EnablePlayerCollisonEvent;
@@ -266,20 +266,20 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
                 m_RCC.externalControl = true;
             }
 
-            if (m_VehicleCamera == null)
+            if (s_VehicleCamera == null)
             {
-                m_VehicleCamera = FindFirstObjectByType<RCCP_Camera>(FindObjectsInactive.Include);
+                s_VehicleCamera = FindFirstObjectByType<RCCP_Camera>(FindObjectsInactive.Include);
 
-                if (m_VehicleCamera && m_VehicleCamera.gameObject.activeInHierarchy)
+                if (s_VehicleCamera && s_VehicleCamera.gameObject.activeInHierarchy)
                 {
-                    m_AutoFocus = m_VehicleCamera.TPSAutoFocus;
-                    m_VehicleCamera.gameObject.SetActive(false);
+                    s_AutoFocus = s_VehicleCamera.TPSAutoFocus;
+                    s_VehicleCamera.gameObject.SetActive(false);
                 }
             }
 
-            if(m_CameraController == null)
+            if(s_CameraController == null)
             {
-                m_CameraController = FindFirstObjectByType<CharacterController.Camera.CameraController>();
+                s_CameraController = FindFirstObjectByType<CharacterController.Camera.CameraController>();
             }
 
             m_VehicleAnimator = m_GameObject.GetComponent<Animator>();
@@ -320,10 +320,10 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
 
             Invoke(nameof(Fix), 0.01f);
 
-            if (m_VehicleCamera != null)
+            if (s_VehicleCamera != null)
             {
-                m_AutoFocus = m_VehicleCamera.TPSAutoFocus;
-                m_VehicleCamera.TPSAutoFocus = false;
+                s_AutoFocus = s_VehicleCamera.TPSAutoFocus;
+                s_VehicleCamera.TPSAutoFocus = false;
             }
             // The server raises the door event where it opens the door, every other peer when the door RPC reaches it.
             m_ServerInvokesOpenCloseDoorEvent = IsServer;
@@ -345,10 +345,10 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
             foreach (var collider in wheelColliders)
                 collider.enabled = true;
 
-            if (!IsServer && m_RCC && m_VehicleCamera != null)
+            if (!IsServer && m_RCC && s_VehicleCamera != null)
             {
                 //RCC Camera is disable when the server changes ownership so restore the vehicle camera state set before this
-                m_VehicleCamera.TPSAutoFocus = m_AutoFocus;
+                s_VehicleCamera.TPSAutoFocus = s_AutoFocus;
             }
         }
 
@@ -831,33 +831,33 @@ namespace FenmeVio.UltraGameSystem.Addons.UltraSeatingController
             var seat = m_Seats[seatIndex];
             var vehicleCamera = seat.OverrideCamera;
 
-            if (m_VehicleCamera != null)
+            if (s_VehicleCamera != null)
             {
                 if (enableRCCCam)
                 {
-                    if(m_CameraController != null)
+                    if(s_CameraController != null)
                     {
-                        m_CameraController.gameObject.SetActive(false);
+                        s_CameraController.gameObject.SetActive(false);
                     }
 
                     cameraController.gameObject.SetActive(false);
-                    m_VehicleCamera.gameObject.SetActive(true);
-                    m_VehicleCamera.SetTarget(m_RCC);
-                    m_AutoFocus = m_VehicleCamera.TPSAutoFocus;
-                    m_VehicleCamera.TPSAutoFocus = false;
+                    s_VehicleCamera.gameObject.SetActive(true);
+                    s_VehicleCamera.SetTarget(m_RCC);
+                    s_AutoFocus = s_VehicleCamera.TPSAutoFocus;
+                    s_VehicleCamera.TPSAutoFocus = false;
                 }
                 else
                 {
-                    if (m_CameraController != null)
+                    if (s_CameraController != null)
                     {
-                        m_CameraController.gameObject.SetActive(true);
+                        s_CameraController.gameObject.SetActive(true);
                     }
 
-                    m_VehicleCamera.gameObject.SetActive(false);
+                    s_VehicleCamera.gameObject.SetActive(false);
                     cameraController.gameObject.SetActive(true);
-                    cameraController.transform.position = m_VehicleCamera.transform.position;
-                    m_VehicleCamera.TPSAutoFocus = m_AutoFocus;
-                    m_VehicleCamera.RemoveTarget();
+                    cameraController.transform.position = s_VehicleCamera.transform.position;
+                    s_VehicleCamera.TPSAutoFocus = s_AutoFocus;
+                    s_VehicleCamera.RemoveTarget();
                 }
             }
 
